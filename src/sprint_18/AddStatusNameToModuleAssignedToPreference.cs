@@ -1,0 +1,22 @@
+using FluentMigrator;
+namespace IncidentReporter.Migrations.Migrations.sprint_18;
+
+/// <summary>
+/// This version number has the full 14 digits, while its siblings use 12, so it sorts after every
+/// other migration shown here.
+/// </summary>
+[Migration(20250728223344)]
+public class AddStatusNameToModuleAssignedToPreference : FluentMigrator.Migration
+{
+    public override void Up()
+    {
+        // The column is nullable with a null default, so existing rows need no backfill.
+        Alter.Table("module_assigned_to_preferences")
+            .AddColumn("status_name").AsString(50).Nullable().WithDefaultValue(null);
+    }
+
+    public override void Down()
+    {
+        Delete.Column("status_name").FromTable("module_assigned_to_preferences");
+    }
+}
