@@ -14,6 +14,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_16
             Create.Table("visitor_visit_type")
                 .WithColumn("id").AsInt32().PrimaryKey().Identity()
                 .WithColumn("name").AsString(100).NotNullable()
+                .WithColumn("org_id").AsInt32().Nullable()
                 .WithColumn("created_on").AsDateTime().WithDefault(SystemMethods.CurrentDateTime)
                 .WithColumn("modified_on").AsCustom("DATETIME DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP")
                 .WithColumn("created_by").AsInt32().Nullable()

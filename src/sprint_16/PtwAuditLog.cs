@@ -8,7 +8,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_16
     /// history for different types of entities (PTW and PTW Setup) instead of just being 
     /// tied to permit-to-work records.
     /// </summary>
-    [Migration(250254259853954, TransactionBehavior.Default)]
+    [Migration(250624259853, TransactionBehavior.Default)]
     public class PtwAuditLog : Migration
     {
         public override void Up()

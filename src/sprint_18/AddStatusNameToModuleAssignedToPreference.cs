@@ -1,11 +1,7 @@
 using FluentMigrator;
 namespace IncidentReporter.Migrations.Migrations.sprint_18;
 
-/// <summary>
-/// This version number has the full 14 digits, while its siblings use 12, so it sorts after every
-/// other migration shown here.
-/// </summary>
-[Migration(20250728223344)]
+[Migration(250728223344)]
 public class AddStatusNameToModuleAssignedToPreference : FluentMigrator.Migration
 {
     public override void Up()

@@ -6,7 +6,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_40;
 /// FluentMigrator applies migrations in ascending version order, so this number decides where the
 /// step runs relative to the other files, whatever the file name says.
 /// </summary>
-[Migration(2604108873957)]
+[Migration(260410887395)]
 public class AddActionTrackerTables : Migration
 {
     /// <summary>

@@ -6,7 +6,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_40
     /// Runs without a transaction; MySQL commits each CREATE TABLE implicitly anyway, so a failure
     /// leaves earlier tables behind and a rerun fails on CREATE TABLE without IF NOT EXISTS.
     /// </summary>
-    [Migration(20260409172800, TransactionBehavior.None)]
+    [Migration(260409172800, TransactionBehavior.None)]
     public class AddInvestigationRelatedTables : Migration
     {
         public override void Up()

@@ -6,7 +6,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_40
     /// TransactionBehavior.None means each statement commits on its own, so a failure partway
     /// leaves the earlier inserts in place; the NOT EXISTS guards let a rerun skip them.
     /// </summary>
-    [Migration(20260409161300, TransactionBehavior.None)]
+    [Migration(260409161300, TransactionBehavior.None)]
     public class AddInvestigationsModule : Migration
     {
         public override void Up()

@@ -36,15 +36,15 @@ namespace IncidentReporter.Migrations.Migrations.sprint_45
         {
             Update.Table("acm_modules")
                 .Set(new { name = "Nominations", description = "Nominations Module" })
-                .Where(new { acm_module_id = NominationAcmModuleId });
+                .Where(new { id = NominationAcmModuleId });
 
             Update.Table("acm_modules")
                 .Set(new { name = "app-Nominations", description = "App Nominations Module" })
-                .Where(new { acm_module_id = AppNominationAcmModuleId });
+                .Where(new { id = AppNominationAcmModuleId });
 
             Update.Table("organisation_modules")
-                .Set(new { module_name = "Nominations" })
-                .Where(new { organisation_module_id = NominationOrganisationModuleId });
+                .Set(new { modules = "Nominations" })
+                .Where(new { id = NominationOrganisationModuleId });
 
             // This table is created before training_nominations because a foreign key can only
             // reference a table that already exists.

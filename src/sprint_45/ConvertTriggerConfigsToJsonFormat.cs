@@ -35,6 +35,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_45
             //    Only affects rows where condition_check_id is NOT already JSON
             //    (does not start with '[')
             // ----------------------------------------------------------------
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             Execute.Sql(@"
             UPDATE org_module_trigger_configs
             SET
