@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IncidentReporter.Migrations.Tests
 {
-    internal sealed record RunResult(int ExitCode, string Output, string Error);
+    public sealed record RunResult(int ExitCode, string Output, string Error);
 
     /// <summary>Runs the built migration program as a user does, in its own process.</summary>
     internal static class MigrationProgram
