@@ -351,7 +351,8 @@ CREATE TABLE organisations (
   email VARCHAR(255),
   user_id INT UNSIGNED,
   status TINYINT NOT NULL DEFAULT 1,
-  short_code VARCHAR(20)
+  short_code VARCHAR(20),
+  timezone_id INT UNSIGNED
 );
 
 CREATE TABLE permit_to_work (
@@ -580,6 +581,11 @@ CREATE TABLE tasks (
   due_date DATETIME NOT NULL,
   status TINYINT NOT NULL DEFAULT 1,
   priority TINYINT NOT NULL
+);
+
+CREATE TABLE timezones (
+  id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  timezone_code VARCHAR(100) NOT NULL
 );
 
 CREATE TABLE ticket_tasks (

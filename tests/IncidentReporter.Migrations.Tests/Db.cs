@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using MySqlConnector;
 
 namespace IncidentReporter.Migrations.Tests
@@ -39,6 +40,15 @@ namespace IncidentReporter.Migrations.Tests
         {
             using var connection = Open();
             return Execute(connection, sql, parameters);
+        }
+
+        /// <summary>Inserts one row, its columns and values taken from the properties of <paramref name="row"/>.</summary>
+        public static long Insert(string table, object row)
+        {
+            var properties = row.GetType().GetProperties();
+            var sql = $"INSERT INTO {table} ({string.Join(", ", properties.Select(p => p.Name))}) " +
+                $"VALUES ({string.Join(", ", properties.Select(p => "@" + p.Name))}); SELECT LAST_INSERT_ID();";
+            return Convert.ToInt64(Scalar(sql, properties.Select(p => ("@" + p.Name, p.GetValue(row) ?? DBNull.Value)).ToArray()));
         }
 
         public static object Scalar(string sql, params (string Name, object Value)[] parameters)

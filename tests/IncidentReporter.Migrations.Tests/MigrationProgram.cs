@@ -49,10 +49,13 @@ namespace IncidentReporter.Migrations.Tests
         public static List<long> AppliedVersions() =>
             Db.Rows("SELECT Version FROM Version_Info ORDER BY Version").Select(row => Convert.ToInt64(row[0])).ToList();
 
+        public static long VersionOf<TMigration>() =>
+            ((MigrationAttribute)Attribute.GetCustomAttribute(typeof(TMigration), typeof(MigrationAttribute))).Version;
+
         /// <summary>
         /// A new telmevo_staging from the baseline on which the program has applied every migration
-        /// before <paramref name="version"/>: the versions from it on are first recorded as applied,
-        /// so the run passes them, and are then taken out again, so the next run applies them.
+        /// before <paramref name="version"/>: the versions from it on are recorded as applied first,
+        /// so the run passes them. <see cref="MarkPending"/> then hands them back to the next run.
         /// </summary>
         public static void MigrateToJustBefore(long version)
         {
@@ -61,7 +64,15 @@ namespace IncidentReporter.Migrations.Tests
             foreach (var later in Versions.Where(v => v >= version))
                 Db.Execute("INSERT INTO Version_Info (Version) VALUES (@version)", ("@version", later));
             RunSucceeding();
-            Db.Execute("DELETE FROM Version_Info WHERE Version >= @version", ("@version", version));
         }
+
+        /// <summary>Takes versions out of Version_Info, so the next run applies them.</summary>
+        public static void MarkPending(params long[] versions)
+        {
+            foreach (var version in versions)
+                Db.Execute("DELETE FROM Version_Info WHERE Version = @version", ("@version", version));
+        }
+
+        public static long[] VersionsFrom(long version) => Versions.Where(v => v >= version).ToArray();
     }
 }
