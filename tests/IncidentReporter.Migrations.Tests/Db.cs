@@ -42,13 +42,17 @@ namespace IncidentReporter.Migrations.Tests
             return Execute(connection, sql, parameters);
         }
 
-        /// <summary>Inserts one row, its columns and values taken from the properties of <paramref name="row"/>.</summary>
+        /// <summary>
+        /// Inserts one row, its columns and values taken from a dictionary or from the properties of
+        /// an object, and returns its id.
+        /// </summary>
         public static long Insert(string table, object row)
         {
-            var properties = row.GetType().GetProperties();
-            var sql = $"INSERT INTO {table} ({string.Join(", ", properties.Select(p => p.Name))}) " +
-                $"VALUES ({string.Join(", ", properties.Select(p => "@" + p.Name))}); SELECT LAST_INSERT_ID();";
-            return Convert.ToInt64(Scalar(sql, properties.Select(p => ("@" + p.Name, p.GetValue(row) ?? DBNull.Value)).ToArray()));
+            var values = row as IDictionary<string, object> ??
+                row.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(row));
+            var sql = $"INSERT INTO {table} ({string.Join(", ", values.Keys)}) " +
+                $"VALUES ({string.Join(", ", values.Keys.Select(name => "@" + name))}); SELECT LAST_INSERT_ID();";
+            return Convert.ToInt64(Scalar(sql, values.Select(pair => ("@" + pair.Key, pair.Value ?? DBNull.Value)).ToArray()));
         }
 
         public static object Scalar(string sql, params (string Name, object Value)[] parameters)
