@@ -7,9 +7,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_16
     {
         public override void Up()
         {   
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             // Fills user_id only where it is empty and both rows are active; an email matching
             // several active users leaves the result to whichever join row MySQL applies.
-            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             Execute.Sql(@"
                 UPDATE organisations o
                 JOIN users u ON o.email = u.email

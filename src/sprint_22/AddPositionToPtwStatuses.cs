@@ -14,10 +14,10 @@ namespace IncidentReporter.Migrations.Migrations.sprint_22
                 .AsInt32()
                 .Nullable();
 
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             // Rows are matched by exact status name. A status whose name is not listed here, or is
             // spelled differently, keeps a null position. The values 1 to 22 set a display order
             // only, and no unique constraint stops two statuses from sharing a position.
-            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             Execute.Sql(@"
             UPDATE ptw_statuses SET position = 1 WHERE name = 'Approved';
             UPDATE ptw_statuses SET position = 2 WHERE name = 'Issued';

@@ -12,9 +12,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_22
     {
         public override void Up()
         {
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             // Matches on the module's display name, so a row whose name differs in any way keeps
             // its old position; names not listed here are left unchanged.
-            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             Execute.Sql(@"
                 UPDATE organisation_modules SET position = 1  WHERE modules = 'Dashboard';
                 UPDATE organisation_modules SET position = 2  WHERE modules = 'Tickets';

@@ -7,8 +7,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_31
     {
         public override void Up()
         {
-            // Both updates together set every row, so each status ends up as exactly 1 or 0.
             Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
+            // Both updates together set every row, so each status ends up as exactly 1 or 0.
             Execute.Sql(@"
             UPDATE task_statuses
             SET closable_status = 1

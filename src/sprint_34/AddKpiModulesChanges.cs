@@ -17,9 +17,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_34
 
         public override void Up()
         {
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             // Both renames match on the old name, so rows already renamed are skipped. Running the
             // insert twice creates duplicate module rows unless a unique key rejects them.
-            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             Execute.Sql($@"
             UPDATE {AcmModules}
             SET name = '{EmpKpiDef}',

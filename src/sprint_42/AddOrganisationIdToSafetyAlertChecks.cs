@@ -17,9 +17,9 @@ public class AddOrganisationIdToSafetyAlertChecks : Migration
             Alter.Table(TableName)
                 .AddColumn(ColumnName).AsInt32().Nullable();
 
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             // Copies organisation_id from the parent alert. Check rows with no matching
             // safety_alerts row keep NULL.
-            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             Execute.Sql(@"
                 UPDATE safety_alert_checks sac
                 JOIN safety_alerts sa ON sac.safety_alert_id = sa.id

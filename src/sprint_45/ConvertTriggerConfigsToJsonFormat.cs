@@ -30,12 +30,12 @@ namespace IncidentReporter.Migrations.Migrations.sprint_45
             if (!Schema.Table("org_module_trigger_configs").Exists())
                 return;
 
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             // ----------------------------------------------------------------
             // 1. Convert plain-text condition rows to JSON condition arrays
             //    Only affects rows where condition_check_id is NOT already JSON
             //    (does not start with '[')
             // ----------------------------------------------------------------
-            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
             Execute.Sql(@"
             UPDATE org_module_trigger_configs
             SET
