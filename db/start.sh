@@ -6,7 +6,7 @@
 # db/baseline.sql when that database does not exist. Safe to run twice.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
-data=${TELMEVO_DB_DATA:-/var/tmp/telmevo-mariadb}
+data=/var/tmp/telmevo-mariadb
 sock=$data/mysqld.sock
 port=3307
 password='<password>'
