@@ -61,7 +61,7 @@ namespace IncidentReporter.Migrations.Tests
         {
             Db.Recreate(withBaseline: true);
             Db.Execute("CREATE TABLE Version_Info (Version BIGINT NOT NULL, Applied_On DATETIME NULL, Description VARCHAR(1024) NULL, UNIQUE KEY UC_Version (Version))");
-            foreach (var later in Versions.Where(v => v >= version))
+            foreach (var later in VersionsFrom(version))
                 Db.Execute("INSERT INTO Version_Info (Version) VALUES (@version)", ("@version", later));
             RunSucceeding();
         }
