@@ -7,10 +7,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_18
     {
         public override void Up()
         {
-            // NOT NULL with no default; existing dashboard rows make this fail unless the table is
-            // empty.
+            // Nullable with no default, so existing dashboard rows are kept without an organisation.
             Alter.Table("user_dashboards")
-            .AddColumn("organisation_id").AsCustom("INT UNSIGNED").NotNullable();
+            .AddColumn("organisation_id").AsCustom("INT UNSIGNED").Nullable();
 
             // The column must match organisations.id as INT UNSIGNED for MySQL to accept the key.
             Create.ForeignKey("FK_user_dashboards_org")
