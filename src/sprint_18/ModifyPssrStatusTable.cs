@@ -50,6 +50,9 @@ public class ModifyPssrStatusTable: Migration
                         SET position = 5
                         WHERE past_tense_name = 'Approved';
 
+                        DROP INDEX idx_org_status_position_pssr
+                        ON pssr_organisation_statuses;
+
                         ALTER TABLE pssr_approvers
                         ADD COLUMN pssr_status_id INT UNSIGNED NULL;
 
