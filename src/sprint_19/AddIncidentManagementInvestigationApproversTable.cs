@@ -26,7 +26,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_19
                 .WithColumn("level_of_approver").AsCustom("ENUM('LevelOne', 'LevelTwo')").Nullable()
                 .WithColumn("created_by").AsCustom("INT UNSIGNED").NotNullable()
                 .WithColumn("created_on").AsDateTime().NotNullable().WithDefault(SystemMethods.CurrentDateTime)
-                .WithColumn("modified_by").AsCustom("INT UNSIGNED").NotNullable()
+                .WithColumn("modified_by").AsCustom("INT UNSIGNED").Nullable()
                 .WithColumn("modified_on").AsDateTime().Nullable()
                 .WithColumn("status").AsByte().NotNullable();
 
