@@ -39,7 +39,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_19
             // Both foreign keys are removed before their columns, because a column still used by a
             // constraint can't be dropped.
             Delete.ForeignKey("FK_kpi_user_lookup").OnTable("user_kpis");
-            Delete.ForeignKey().FromTable("user_kpis").ForeignColumn("user_kpi_master_config_id");
+            Delete.ForeignKey().FromTable("user_kpis").ForeignColumn("user_kpi_master_config_id")
+                .ToTable("user_kpi_master_config").PrimaryColumn("id");
 
             Delete.Column("user_kpi_master_config_id").FromTable("user_kpis");
             Delete.Column("user_kpi_master_lookup_id").FromTable("user_kpis");
