@@ -74,6 +74,7 @@ BEGIN
         FROM plant_kpi_master_config
         WHERE id = temp_plant_kpi_master_config_id and status = 1 
         LIMIT 1;
+        SET done = 0;
 
         -- Update the achieved_number and rating in the site_kpis table
         UPDATE site_kpis
@@ -132,6 +133,8 @@ BEGIN
           AND t.status = 1
           AND t.created_on BETWEEN temp_start_date AND temp_end_date;
 
+        SET total_rating = NULL;
+
         -- Determine incident_rating based on threshold values in plant_kpi_master_config
         SELECT
             CASE
@@ -147,6 +150,7 @@ BEGIN
         WHERE id = temp_plant_kpi_master_config_id
           AND status = 1
         LIMIT 1;
+        SET done = 0;
 
         -- Update the achieved_number and achieved_rating in the site_kpis table
         UPDATE site_kpis
@@ -222,6 +226,7 @@ BEGIN
         FROM plant_kpi_master_config
         WHERE id = temp_plant_kpi_master_config_id and status = 1 
         LIMIT 1;
+        SET done = 0;
 
         -- Update the achieved_number and rating in the site_kpis table
         UPDATE site_kpis
