@@ -49,6 +49,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_20
                     'MocHistory',
                     'AuditHistory',
                     'Investigation',
+                    'IncidentManagementIncident',
+                    'IncidentManagementIncidentHistory',
+                    'InvestigationHistory',
                     'BatchAttendance'
                 ) NOT NULL;
 
@@ -95,7 +98,10 @@ namespace IncidentReporter.Migrations.Migrations.sprint_20
                     'RiskAssessmentHistory',
                     'MocHistory',
                     'AuditHistory',
-                    'Investigation'
+                    'Investigation',
+                    'IncidentManagementIncident',
+                    'IncidentManagementIncidentHistory',
+                    'InvestigationHistory'
                 ) NOT NULL;
 
                 SET SQL_SAFE_UPDATES = 1;
