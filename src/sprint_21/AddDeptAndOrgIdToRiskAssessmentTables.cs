@@ -19,7 +19,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_21
             // Add organisation_id to risk_assessment_activity_subactivity
             Execute.Sql(@"
                 ALTER TABLE risk_assessment_activity_subactivity
-                ADD COLUMN organisation_id INT NOT NULL;
+                ADD COLUMN organisation_id INT NULL;
             ");
         }
 
