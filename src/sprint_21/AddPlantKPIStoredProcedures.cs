@@ -32,7 +32,7 @@ public class AddPlantKPIStoredProcedures : Migration
     // rating goes to the first threshold the count is strictly below. With thresholds 2, 4, 6, 8
     // and 10, a count of 5 gives rating 2, and 10 or more gives 5. The rating is reset to NULL for
     // each site, so a missing or inactive config row stores NULL as the rating. An empty SELECT
-    // INTO also raises NOT FOUND, which sets done, so the loop ends after the current site.
+    // INTO also raises NOT FOUND, which sets done, so done is cleared after each site's update.
     Execute.Sql(
             @"CREATE PROCEDURE `sp_plantkpi_incidents`(
     IN in_org_id INT,
@@ -107,6 +107,7 @@ BEGIN
           AND plant_kpi_master_config_id = in_plant_kpi_master_config_id
           AND id = temp_id
           AND status = 1;
+        SET done = 0;
 
     END LOOP;
 
@@ -114,8 +115,8 @@ BEGIN
 END");
 
           // This works the same way as sp_plantkpi_incidents, but it counts active tasks by
-          // site_id, category_id and created_on. total_rating is not reset for each site. If the
-          // config row is missing, the previous site's rating is written again.
+          // site_id, category_id and created_on. total_rating is reset for each site, so a
+          // missing config row stores NULL as the rating.
           Execute.Sql(
             @"CREATE PROCEDURE `sp_plantkpi_tasks`(
    IN in_org_id INT,
@@ -161,6 +162,8 @@ BEGIN
           AND t.status = 1
           AND t.created_on BETWEEN temp_start_date AND temp_end_date;
 
+        SET total_rating = NULL;
+
         -- Determine incident_rating based on threshold values in plant_kpi_master_config
         SELECT
             CASE
@@ -187,6 +190,7 @@ BEGIN
           AND plant_kpi_master_config_id = in_plant_kpi_master_config_id
           AND id = temp_id
           AND status = 1;
+        SET done = 0;
 
     END LOOP;
 
@@ -269,6 +273,7 @@ BEGIN
           AND plant_kpi_master_config_id = in_plant_kpi_master_config_id
           AND id = temp_id
           AND status = 1;
+        SET done = 0;
     END LOOP;
 
     CLOSE cur;
@@ -385,6 +390,7 @@ END IF;
           AND plant_kpi_master_config_id = in_plant_kpi_master_config_id
           AND id = temp_id
           AND status = 1;
+        SET done = 0;
 
     END LOOP;
 
@@ -441,6 +447,7 @@ BEGIN
     OPEN cur;
 
     site_loop: LOOP
+        SET done = 0;
         FETCH cur INTO temp_id, temp_site_id, temp_start_date, temp_end_date;
         IF done = 1 THEN
             LEAVE site_loop;
@@ -454,7 +461,7 @@ BEGIN
         LIMIT 1;
     
         -- Count closed tasks
-        SELECT IFNULL(COUNT(*), 0) INTO closed_tasks
+        SELECT IFNULL(COUNT(DISTINCT t.id), 0) INTO closed_tasks
         FROM tasks AS t
         JOIN task_status_users AS tsu ON t.id = tsu.task_id
         WHERE t.organisation_id = in_org_id
@@ -523,9 +530,8 @@ BEGIN
     CLOSE cur;
 END");
 
-// task_categories is joined on organisation only, so every task is repeated once for each matching
-// category. COUNT(DISTINCT t.id) brings each task back to a single count. Only 'User'-created or
-// 'PSSR' categories have to exist; they are not matched to the task's own category. Percentage
+// task_categories is joined on the task's own category, so only tasks in an active 'User'-created
+// or 'PSSR' category count, each once through COUNT(DISTINCT t.id). Percentage
 // mode is closed tasks over all tasks for the site and period, for example 7 of 9 gives
 // ROUND(77.8) = 78.
 Execute.Sql(
@@ -563,6 +569,7 @@ BEGIN
     OPEN cur;
 
     site_loop: LOOP
+        SET done = 0;
         FETCH cur INTO temp_id, temp_site_id, temp_start_date, temp_end_date;
         IF done = 1 THEN
             LEAVE site_loop;
@@ -578,7 +585,7 @@ BEGIN
         -- Count closed tasks
         SELECT COUNT(DISTINCT t.id) INTO closed_tasks
         FROM tasks AS t
-        JOIN task_categories AS tc ON t.organisation_id = tc.organisation_id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
+        JOIN task_categories AS tc ON t.organisation_id = tc.organisation_id AND t.category_id = tc.id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
         WHERE t.organisation_id = in_org_id
           AND t.site_id = temp_site_id
           AND t.status = 1
@@ -596,7 +603,7 @@ BEGIN
         IF unit_val = 'Percentage' THEN
             SELECT COUNT(DISTINCT t.id) INTO total_tasks
             FROM tasks t
-			JOIN task_categories AS tc ON t.organisation_id = tc.organisation_id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
+			JOIN task_categories AS tc ON t.organisation_id = tc.organisation_id AND t.category_id = tc.id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
 			WHERE t.organisation_id = in_org_id
 			AND t.site_id = temp_site_id
 			AND t.status = 1
