@@ -61,6 +61,8 @@ FROM task_statuses
 WHERE name = 'Closed' AND organisation_id = in_org_id 
 LIMIT 1;
 
+SET done = FALSE;
+
 OPEN cur;
 
 user_loop: LOOP
