@@ -190,8 +190,8 @@ BEGIN
 END");
 
             // Rolls every user's per-config achieved_rating up into one row per user and KPI
-            // master in user_kpi_rating. Only active masters and configs are joined, but user_kpis
-            // rows are taken regardless of their own status. The average is rounded to 2 places
+            // master in user_kpi_rating. Only active masters, configs and user_kpis rows are
+            // joined. The average is rounded to 2 places
             // and capped at 5, so it fits DECIMAL(5,2). For example, ratings 5, 3.75 and 2 average
             // to 3.58. Whether a rerun updates a row or adds a new one depends on a unique key on
             // user_kpi_rating: ON DUPLICATE KEY UPDATE only takes effect when an insert collides
@@ -218,6 +218,7 @@ BEGIN
          AND ukmc.status = 1
         JOIN user_kpis AS uk
           ON uk.user_kpi_master_config_id = ukmc.id
+         AND uk.status = 1
         WHERE ukm.organisation_id = in_org_id
           AND ukm.status = 1
         GROUP BY uk.user_id, ukm.id;
@@ -271,10 +272,10 @@ END");
             // all the user's tasks from the same range. For example, 3 closed out of 8 gives
             // ROUND(37.5) = 38, and 38 against an expected 50 rates 3.8. The 'Closed' id is read
             // once before the cursor opens. If the organisation has no such status, that SELECT
-            // INTO finds no row and the NOT FOUND handler sets done early, so the first fetch ends
-            // the loop and nothing is updated. A user with no tasks gets 0 rather than a division
-            // by zero. The unit is read again for every row, although it depends only on the
-            // lookup id.
+            // INTO finds no row and the NOT FOUND handler sets done, which is cleared again before
+            // the cursor opens, so every row is still updated. A user with no tasks gets 0 rather
+            // than a division by zero. The unit is read again for every row, although it depends
+            // only on the lookup id.
             Execute.Sql(@"CREATE PROCEDURE `sp_employeekpi_tasks`(
     IN in_org_id INT,
     IN in_user_kpi_master_lookup_id INT,
@@ -310,6 +311,8 @@ SELECT id INTO closed_status_id
 FROM task_statuses 
 WHERE name = 'Closed' AND organisation_id = in_org_id 
 LIMIT 1;
+
+SET done = FALSE;
 
 OPEN cur;
 
@@ -379,8 +382,8 @@ END");
             // text matches a "Category of Incident" entry with a value starting with 1, 2 or 3.
             // The match is a REGEXP over the stored text, not a JSON lookup. The "Check" key must
             // come before "Value" within the same brace pair, and only the first character of the
-            // value is tested. Unlike the other employee KPIs, the rating has no cap at 5, so 6
-            // against an expected 2 stores 15. An incident with several matching check rows is
+            // value is tested. As in the other employee KPIs, the rating is capped at 5, so 6
+            // against an expected 2 stores 5. An incident with several matching check rows is
             // counted once per matching row.
             Execute.Sql(@"CREATE PROCEDURE `sp_employeekpi_incidents_category123`(
 	IN in_org_id INT,
@@ -435,7 +438,7 @@ BEGIN
 			achieved_rating = CASE 
                      WHEN temp_expected_numbers IS NULL OR temp_expected_numbers = 0 
                      THEN 0 
-                     ELSE (total_incidents / temp_expected_numbers) * 5 
+                     ELSE LEAST((total_incidents / temp_expected_numbers) * 5, 5) 
                   END
         WHERE user_id = temp_user_id
           AND organisation_id = in_org_id
@@ -449,7 +452,7 @@ BEGIN
 END");
 
             // Same as the 1/2/3 variant, but the check value must start with 4 or 5. The rating is
-            // again uncapped, so 3 against an expected 2 stores 7.5. The comment inside the body
+            // again capped at 5, so 3 against an expected 2 stores 5. The comment inside the body
             // repeats the 1,2,3 wording; the REGEXP is what decides which values count.
             Execute.Sql(@"CREATE PROCEDURE `sp_employeekpi_incidents_category45`(
 	IN in_org_id INT,
@@ -504,7 +507,7 @@ BEGIN
 			achieved_rating = CASE 
                      WHEN temp_expected_numbers IS NULL OR temp_expected_numbers = 0 
                      THEN 0 
-                     ELSE (total_incidents / temp_expected_numbers) * 5 
+                     ELSE LEAST((total_incidents / temp_expected_numbers) * 5, 5) 
                   END
         WHERE user_id = temp_user_id
           AND organisation_id = in_org_id
@@ -908,8 +911,8 @@ END");
             // That id is read once, before the cursor opens. If the category is missing, the NOT
             // FOUND handler sets done and no site is processed. A task counts as closed on time
             // when it is in the 'Closed' status and has a task_status_users row created on or
-            // before its due_date. The count is COUNT(*) over that join, so each qualifying status
-            // row adds one. The 'Percentage' base is every active audit task at the site in the
+            // before its due_date. Each such task counts once, however many qualifying status rows
+            // it has. The 'Percentage' base is every active audit task at the site in the
             // range. For example, 9 of 12 gives 75. A missing 'Closed' status or config row inside
             // the loop ends it after the current site, through the same handler. in_category_id is
             // accepted but not read.
@@ -970,7 +973,7 @@ BEGIN
         LIMIT 1;
     
         -- Count closed tasks
-        SELECT IFNULL(COUNT(*), 0) INTO closed_tasks
+        SELECT IFNULL(COUNT(DISTINCT t.id), 0) INTO closed_tasks
         FROM tasks AS t
         JOIN task_status_users AS tsu ON t.id = tsu.task_id
         WHERE t.organisation_id = in_org_id
@@ -1039,10 +1042,8 @@ BEGIN
     CLOSE cur;
 END");
 
-            // Counts distinct closed tasks at the site in the range, provided the organisation has
-            // any active task category that is user-created or named 'PSSR'. The join does not tie
-            // the task to that category, so it only acts as an existence check; DISTINCT stops
-            // each matching category from multiplying the count. The 'Percentage' base uses the
+            // Counts distinct closed tasks at the site in the range whose task category is active
+            // and either user-created or named 'PSSR'. The 'Percentage' base uses the
             // same join without the status condition. For example, 5 closed of 20 gives 25, which
             // is then rated with the rating_1..rating_5 thresholds. A missing 'Closed' status or
             // config ends the loop after the current site through the NOT FOUND handler.
@@ -1096,7 +1097,7 @@ BEGIN
         -- Count closed tasks
         SELECT COUNT(DISTINCT t.id) INTO closed_tasks
         FROM tasks AS t
-        JOIN task_categories AS tc ON t.organisation_id = tc.organisation_id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
+        JOIN task_categories AS tc ON tc.id = t.category_id AND t.organisation_id = tc.organisation_id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
         WHERE t.organisation_id = in_org_id
           AND t.site_id = temp_site_id
           AND t.status = 1
@@ -1114,7 +1115,7 @@ BEGIN
         IF unit_val = 'Percentage' THEN
             SELECT COUNT(DISTINCT t.id) INTO total_tasks
             FROM tasks t
-			JOIN task_categories AS tc ON t.organisation_id = tc.organisation_id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
+			JOIN task_categories AS tc ON tc.id = t.category_id AND t.organisation_id = tc.organisation_id AND (tc.created_source = 'User' OR tc.name = 'PSSR') AND tc.status = 1
 			WHERE t.organisation_id = in_org_id
 			AND t.site_id = temp_site_id
 			AND t.status = 1
@@ -1165,8 +1166,8 @@ END");
             // whose name contains 'Injury', and whose checks text matches a "Treatment Of Injury"
             // value starting with 1 or 3. The category is looked up again for each site, because
             // categories are attached to sites. If a site has no such category, the empty SELECT
-            // INTO keeps the previous site's id, or the starting 0, and also sets done, so the
-            // loop stops after this site. The IS NULL branch applies only when a NULL id is found.
+            // INTO sets done; the routine then clears done and the id, so the IS NULL branch
+            // counts 0 for that site and the loop goes on to the next one.
             // The config is read once, before the cursor opens. The 'Binary' unit rates 0 at
             // rating_0 or more and 5 below it, so with rating_0 = 1, one qualifying incident drops
             // the site to 0. Any other unit uses the rating_1..rating_5 step thresholds.
@@ -1238,6 +1239,10 @@ BEGIN
         LIMIT 1;
         
         -- Null check before counting
+		IF done THEN
+			SET done = 0;
+			SET injury_category_id = NULL;
+		END IF;
 		IF injury_category_id IS NULL THEN
 			SET total_incidents = 0;
 		ELSE
@@ -1294,8 +1299,8 @@ END");
             // Counts incidents at the site in the range that have both a 'Submit' and a
             // 'FIRReleased' status entry with at most 8 whole hours between them. TIMESTAMPDIFF
             // truncates, so a gap of 8 h 59 min still counts as 8. A release logged before submit
-            // gives a negative difference, which also passes. Each pairing of a submit entry with
-            // a release entry that meets the limit adds one to the count. The 'Binary' unit rates
+            // does not count. Each incident counts once, however many of its submit and release
+            // entries meet the limit. The 'Binary' unit rates
             // by rating_0. Otherwise the rating is CEIL(count * 5 / rating_5), capped at 5; for
             // example, 4 incidents against rating_5 = 6 gives CEIL(3.33) = 4. Zero incidents, or a
             // rating_5 of NULL or 0, rates 0.
@@ -1354,7 +1359,7 @@ BEGIN
         END IF;
         
         -- Count incidents where FIR Released is within 8 hours of Submit
-		SELECT COUNT(*)
+		SELECT COUNT(DISTINCT i.id)
 		INTO total_incidents
 		FROM incident_management_incidents i
 		JOIN incident_management_status_users su_submit ON su_submit.incident_management_id = i.id
@@ -1364,6 +1369,7 @@ BEGIN
 		WHERE i.site_id = temp_site_id
 		  AND i.organisation_id = in_org_id
 		  AND i.created_on BETWEEN temp_start_date AND temp_end_date
+		  AND su_fir.created_on >= su_submit.created_on
 		  AND TIMESTAMPDIFF(HOUR, su_submit.created_on, su_fir.created_on) <= 8
 		  AND i.status = 1;        
 
@@ -1399,9 +1405,9 @@ END");
 
             // Counts every active incident at the site in the range that is in its first active
             // category whose name contains 'Fire'. No check values are tested. A site without such
-            // a category leaves fao_category_id unchanged from the previous site, or 0 on the
-            // first, and sets done through the NOT FOUND handler, so the loop ends after this
-            // site. The 'Binary' unit rates 0 once the count reaches rating_0; any other unit uses
+            // a category sets done through the NOT FOUND handler; the routine then clears done
+            // and fao_category_id, so that site counts 0 and the loop goes on to the next one.
+            // The 'Binary' unit rates 0 once the count reaches rating_0; any other unit uses
             // the rating_1..rating_5 step thresholds.
             Execute.Sql(@"CREATE PROCEDURE `sp_plantkpi_incident_management_fire_other`(
     IN in_org_id INT,
@@ -1471,6 +1477,10 @@ BEGIN
 		LIMIT 1;
 
 		-- Null check before counting
+		IF done THEN
+			SET done = 0;
+			SET fao_category_id = NULL;
+		END IF;
 		IF fao_category_id IS NULL THEN
 			SET total_incidents = 0;
 		ELSE
@@ -1521,8 +1531,8 @@ END");
             // Uses the same 'Injury' category lookup as the first-aid KPI, but counts incidents
             // whose checks text matches "Category of Incident" with a value starting with 1, 2 or
             // 3. An incident is counted once for each matching check row. A site without an
-            // 'Injury' category keeps the previous id and stops the loop after it, through the NOT
-            // FOUND handler. Rating works as in the other incident-management routines: rating_0
+            // 'Injury' category counts 0, and the loop goes on past it once done and the id are
+            // cleared. Rating works as in the other incident-management routines: rating_0
             // for 'Binary', step thresholds otherwise. For example, with thresholds 1, 2, 3, 4, 5,
             // two incidents rate 2.
             Execute.Sql(@"CREATE PROCEDURE `sp_plantkpi_incident_management_lost_time`(
@@ -1593,6 +1603,10 @@ BEGIN
         LIMIT 1;
         
         -- Null check before counting
+		IF done THEN
+			SET done = 0;
+			SET injury_category_id = NULL;
+		END IF;
 		IF injury_category_id IS NULL THEN
 			SET total_incidents = 0;
 		ELSE
@@ -1646,12 +1660,10 @@ BEGIN
     CLOSE cur;
 END");
 
-            // Counts injury-category incidents whose "Treatment Of Injury" check value matches 2
-            // followed by \b. Inside a C# verbatim string, \b reaches MySQL as backslash-b.
-            // Whether MySQL's regex library reads that as a word boundary depends on the server's
-            // regex engine, so a value such as 21 may or may not match. The category lookup, the
-            // carry-over when no category is found, and the rating rules are the same as in the
-            // first-aid KPI.
+            // Counts injury-category incidents whose "Treatment Of Injury" check value is 2
+            // followed by \\b. The SQL string literal turns \\b into \b, a word boundary, so a
+            // value such as 21 does not match. The category lookup, the handling when no category
+            // is found, and the rating rules are the same as in the first-aid KPI.
             Execute.Sql(@"CREATE PROCEDURE `sp_plantkpi_incident_management_hospital_treatment`(
     IN in_org_id INT,
     IN in_plant_kpi_master_lookup_id INT,
@@ -1720,6 +1732,10 @@ BEGIN
         LIMIT 1;
         
         -- Null check before counting
+		IF done THEN
+			SET done = 0;
+			SET injury_category_id = NULL;
+		END IF;
 		IF injury_category_id IS NULL THEN
 			SET total_incidents = 0;
 		ELSE
@@ -1734,7 +1750,7 @@ BEGIN
           AND i.category_id = injury_category_id
           AND i.status = 1 
           AND c.status = 1
-          AND c.checks REGEXP '{[^}]*""Check""[[:space:]]*:[[:space:]]*""Treatment Of Injury""[^}]*""Value""[[:space:]]*:[[:space:]]*2\b';
+          AND c.checks REGEXP '{[^}]*""Check""[[:space:]]*:[[:space:]]*""Treatment Of Injury""[^}]*""Value""[[:space:]]*:[[:space:]]*2\\b';
 		END IF;
 
         -- Evaluate incident_rating
