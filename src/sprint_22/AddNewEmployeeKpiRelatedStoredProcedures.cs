@@ -212,7 +212,7 @@ BEGIN
         END IF;
         
     -- Get the 'Closed' status id from the task_statuses table
-    SELECT id INTO closed_status_id FROM task_statuses WHERE name = 'Closed' AND organisation_id = in_org_id LIMIT 1;
+    SET closed_status_id = (SELECT id FROM task_statuses WHERE name = 'Closed' AND organisation_id = in_org_id LIMIT 1);
     
         -- Only count tasks with status 'Closed'
         SELECT IFNULL(COUNT(*), 0) INTO closed_tasks
@@ -298,6 +298,7 @@ BEGIN
          AND ukmc.status = 1
         JOIN user_kpis AS uk
           ON uk.user_kpi_master_config_id = ukmc.id
+         AND uk.status = 1
         WHERE ukm.organisation_id = in_org_id
           AND ukm.status = 1
         GROUP BY uk.user_id, ukm.id;
