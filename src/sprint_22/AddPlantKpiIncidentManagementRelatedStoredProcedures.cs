@@ -115,7 +115,8 @@ BEGIN
         LIMIT 1;
         
         -- Null check before counting
-		IF injury_category_id IS NULL THEN
+		IF done = 1 OR injury_category_id IS NULL THEN
+			SET done = 0;
 			SET total_incidents = 0;
 		ELSE
         -- Count incidents with ""Treatment Of Injury"" = 1,3
@@ -340,7 +341,8 @@ BEGIN
 		LIMIT 1;
 
 		-- Null check before counting
-		IF fao_category_id IS NULL THEN
+		IF done = 1 OR fao_category_id IS NULL THEN
+			SET done = 0;
 			SET total_incidents = 0;
 		ELSE
 			-- Count incidents
@@ -456,7 +458,8 @@ BEGIN
         LIMIT 1;
         
         -- Null check before counting
-		IF injury_category_id IS NULL THEN
+		IF done = 1 OR injury_category_id IS NULL THEN
+			SET done = 0;
 			SET total_incidents = 0;
 		ELSE
         -- Count incidents with ""Category of Incident"" = 1,2,3
@@ -579,7 +582,8 @@ BEGIN
         LIMIT 1;
         
         -- Null check before counting
-		IF injury_category_id IS NULL THEN
+		IF done = 1 OR injury_category_id IS NULL THEN
+			SET done = 0;
 			SET total_incidents = 0;
 		ELSE
         -- Count incidents with ""Treatment Of Injury"" = 2
