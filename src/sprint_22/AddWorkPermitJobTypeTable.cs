@@ -18,10 +18,10 @@ namespace IncidentReporter.Migrations.Migrations.sprint_22
                 .WithColumn("created_by").AsCustom("INT UNSIGNED").Nullable()
                 .WithColumn("modified_by").AsCustom("INT UNSIGNED").Nullable()
                 .WithColumn("status").AsCustom("TINYINT").NotNullable().WithDefaultValue(1);
-            // The key is created on work_permit_extensions.work_permit_id pointing to
+            // The key is created on work_permit_job_types.work_permit_id pointing to
             // work_permits.id. The first argument is only the key's name.
             Create.ForeignKey("work_permit_job_types")
-                .FromTable("work_permit_extensions").ForeignColumn("work_permit_id")
+                .FromTable("work_permit_job_types").ForeignColumn("work_permit_id")
                 .ToTable("work_permits").PrimaryColumn("id");
             // Permits may now be saved without a category.
             Alter.Column("category_id").OnTable("work_permits")
