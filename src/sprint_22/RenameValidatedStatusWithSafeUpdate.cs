@@ -154,7 +154,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_22
 
             Execute.Sql(@"
                 UPDATE module_assigned_to_preferences
-                SET status_name = 'Validate_1'
+                SET status_name = 'Validated_1'
                 WHERE status_name = 'Validated';
             ");
 
@@ -222,8 +222,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_22
             Execute.Sql(@"
                 ALTER TABLE incident_history
                 MODIFY COLUMN incident_status 
-                ENUM('Open','Resolved','Closed','Assigned','Rejected','Validated_1')
-                NOT NULL;
+                ENUM('Open','Resolved','Closed','Assigned','Rejected','Validated_1');
             ");
 
             // Re-enable MySQL Safe Updates
