@@ -33,6 +33,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_22
 
         public override void Down()
         {
+            Delete.ForeignKey("fk_supervisor_id_user").OnTable("health_requests");
+            Delete.ForeignKey("fk_type_of_illness_health").OnTable("health_requests");
             Delete.Column("type_of_illness_id").FromTable("health_requests");
             Delete.Column("supervisor_id").FromTable("health_requests");
         }
