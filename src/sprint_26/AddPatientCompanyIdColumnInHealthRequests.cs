@@ -25,7 +25,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_26
             Create.ForeignKey("fk_health_requests_patient_company_id")
                   .FromTable("health_requests").ForeignColumn("patient_company_id")
                   .ToTable("ptw_companies").PrimaryColumn("id")
-                  .OnDeleteOrUpdate(System.Data.Rule.Cascade);
+                  .OnDelete(System.Data.Rule.SetNull)
+                  .OnUpdate(System.Data.Rule.Cascade);
         }
 
         /// <summary>
