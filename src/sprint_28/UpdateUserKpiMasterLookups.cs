@@ -79,7 +79,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_28
 
         /// <summary>
         /// Reverses the renames before resetting expected numbers, the reverse of Up, so the
-        /// expected_number updates still find rows by their renamed descriptions. The new rows are
+        /// expected_number updates find rows by their restored descriptions. The new rows are
         /// deleted by description, so any other row with the same text is removed too.
         /// </summary>
         public override void Down()
@@ -112,7 +112,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_28
             Execute.Sql(@"
                 UPDATE user_kpi_master_lookup
                 SET expected_number = 30
-                WHERE description = 'Action Tracker Closure assigned to Him';
+                WHERE description = 'Action Tracker Closures';
             ");
 
             // Reversing expected number for 'Safety Walkthrough Conducted'
