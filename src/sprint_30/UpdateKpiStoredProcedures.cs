@@ -26,9 +26,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_30
             // Rates each active site_kpis row by how many active Safety Walkthrough tasks HOD
             // users created at that site in the row's period. In MySQL a SELECT ... INTO that
             // finds no row raises NOT FOUND, and the CONTINUE handler catches it. If the threshold
-            // lookup or the category lookup finds nothing, done is already 1 before the cursor
-            // opens. The loop then leaves after its first fetch and no row is updated, so the -1
-            // category fallback never reaches the count. The role test LOWER(name) LIKE 'hod%'
+            // lookup finds nothing, done is already 1 before the cursor opens and no row is
+            // updated. The category lookup is a scalar subquery, so a missing category gives NULL,
+            // and the -1 fallback yields a count of 0. The role test LOWER(name) LIKE 'hod%'
             // matches any active role whose name starts with hod in any case, such as 'HOD' or
             // 'Hod Production'; the version in Down matches only the exact name 'HOD'. The
             // created_on window runs from 00:00:00 on the start date to 23:59:59 on the end date,
@@ -80,10 +80,11 @@ namespace IncidentReporter.Migrations.Migrations.sprint_30
                         LIMIT 1;
 
                         -- Get 'Safety Walkthrough' category id
-                        SELECT id INTO safety_walk_category_id
-                        FROM task_categories
-                        WHERE name = 'Safety Walkthrough' AND organisation_id = in_org_id
-                        LIMIT 1;
+                        SELECT (SELECT id
+                                FROM task_categories
+                                WHERE name = 'Safety Walkthrough' AND organisation_id = in_org_id
+                                LIMIT 1)
+                        INTO safety_walk_category_id;
 
                         IF safety_walk_category_id IS NULL THEN
                             SET safety_walk_category_id = -1;
@@ -157,7 +158,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_30
             // which gives 3. Otherwise the thresholds rise and act as upper bounds. For example,
             // with 0, 2, 4, 6, 8, 10 a count of 5 is first caught by <= 6, which gives 3, and a
             // count above rating_4 gives 5. If the category or config lookup finds no row, NOT
-            // FOUND sets done before the cursor opens and no row is updated.
+            // FOUND sets done, which is cleared again before the cursor opens.
             Execute.Sql(@"CREATE PROCEDURE sp_plantkpi_investigation_first_aid_case(
                                 IN in_org_id INT,
                                 IN in_plant_kpi_master_lookup_id INT,
@@ -206,6 +207,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_30
                                 WHERE c.id = in_plant_kpi_master_config_id
                                   AND c.status = 1
                                 LIMIT 1;
+
+                                SET done = 0;
 
                                 OPEN cur;
 
@@ -323,6 +326,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_30
                                 WHERE name = 'Closed'
                                   AND organisation_id = in_org_id
                                 LIMIT 1;
+
+                                SET done = FALSE;
 
                                 OPEN cur;
 
