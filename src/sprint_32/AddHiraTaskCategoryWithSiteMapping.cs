@@ -35,8 +35,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_32
             ");
 
             // Every HIRA category, including ones that existed before Up, is mapped to each active
-            // location of its organisation. There is no duplicate guard, so a rerun adds repeated
-            // mappings.
+            // location of its organisation. Mappings that already exist are skipped, so a rerun adds
+            // no repeated mappings.
             Execute.Sql(@"
             INSERT INTO task_category_locations
             (task_category_id, location_id, created_on)
@@ -50,6 +50,11 @@ namespace IncidentReporter.Migrations.Migrations.sprint_32
             WHERE tc.name = 'HIRA'
               AND o.status = 1
               AND s.status = 1
+              AND NOT EXISTS (
+                  SELECT 1 FROM task_category_locations tcl
+                  WHERE tcl.task_category_id = tc.id
+                    AND tcl.location_id = s.id
+              )
         ");
         }
 
