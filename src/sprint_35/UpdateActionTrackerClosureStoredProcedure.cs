@@ -99,6 +99,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                         SET closed_status_id = -1;
                     END IF;
 
+                    SET done = 0;
+
                     OPEN cur;
 
                     site_loop: LOOP
