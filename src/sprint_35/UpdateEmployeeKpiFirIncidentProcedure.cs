@@ -21,9 +21,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
 
             // in_category_id is ignored. The category comes from a single row whose name is
             // exactly 'Fire and others'. If that row is missing, fire_category_id stays NULL, the
-            // category filter matches nothing, and every user gets 0. Because the NOT FOUND
-            // handler also catches that empty lookup, done is already 1 before the loop starts,
-            // and the first FETCH ends it. The reject and category lookups run once, before the
+            // category filter matches nothing, and every user gets 0. The NOT FOUND handler also
+            // catches an empty lookup, so done is reset to 0 before the cursor opens. The reject
+            // and category lookups run once, before the
             // cursor. An incident counts only if its department is one of the user's active
             // departments and its site is one of the user's incident_sites. Here created_on is
             // compared with the raw start and end datetimes, with no widening to whole days. In
@@ -76,6 +76,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                   AND organisation_id = in_org_id
                                   AND status = 1
                                 LIMIT 1;
+
+                                SET done = 0;
 
                                 OPEN cur;
 
