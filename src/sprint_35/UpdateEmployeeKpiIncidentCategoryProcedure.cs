@@ -74,6 +74,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                   AND ic.status = 1
                                 LIMIT 1;
 
+                                SET done = 0;
                                 OPEN cur;
 
                                 user_loop: LOOP
