@@ -79,6 +79,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                   AND c.status = 1
                                 LIMIT 1;
 
+                                SET done = 0;
                                 OPEN cur;
 
                                 site_loop: LOOP
@@ -89,6 +90,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                     END IF;
 
                                     -- Get Fire & Others category for this site
+                                    SET fao_category_id = NULL;
                                     SELECT imic.id
                                     INTO fao_category_id
                                     FROM incident_management_incident_categories imic
@@ -100,6 +102,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                       AND imics.site_id = temp_site_id 
                                       AND imic.category_name LIKE '%Fire%'
                                     LIMIT 1;
+                                    SET done = 0;
 
                                     -- Null check before counting
                                     IF fao_category_id IS NULL THEN
@@ -225,6 +228,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                 END IF;
 
                                 -- Get Fire & Others category for this site
+                                SET fao_category_id = NULL;
                                 SELECT imic.id
                                 INTO fao_category_id
                                 FROM incident_management_incident_categories imic
@@ -236,6 +240,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                   AND imics.site_id = temp_site_id 
                                   AND imic.category_name LIKE '%Fire%'
                                 LIMIT 1;
+                                SET done = 0;
 
                                 -- Null check before counting
                                 IF fao_category_id IS NULL THEN
