@@ -106,6 +106,8 @@ public class UpdateNonReportableAccidentsStoredProcedure : Migration
                           AND c.status = 1
                         LIMIT 1;
 
+                        SET done = 0;
+
                         OPEN cur;
 
                         site_loop: LOOP
