@@ -97,6 +97,7 @@ public class UpdateReportableAccidentsStoredProcedure : Migration
                           AND c.status = 1
                         LIMIT 1;
 
+                        SET done = 0;
                         OPEN cur;
 
                         site_loop: LOOP
