@@ -117,6 +117,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_36
                             );
                     END IF;
 
+                    SET done = 0;
+
                     OPEN cur;
 
                     site_loop: LOOP
@@ -130,6 +132,12 @@ namespace IncidentReporter.Migrations.Migrations.sprint_36
                         IF done = 1 THEN
                             LEAVE site_loop;
                         END IF;
+
+                        SET fy_start_date =
+                            STR_TO_DATE(
+                                CONCAT(IF(MONTH(temp_end_date) < 4, YEAR(temp_end_date) - 1, YEAR(temp_end_date)), '-04-01 00:00:00'),
+                                '%Y-%m-%d %H:%i:%s'
+                            );
 
                         -- Count total tasks (YTD)
                         SELECT IFNULL(COUNT(*), 0)
