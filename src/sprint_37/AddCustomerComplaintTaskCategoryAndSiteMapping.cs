@@ -36,7 +36,7 @@ public class AddCustomerComplaintTaskCategoryAndSiteMapping : Migration
                   );            
         ");
 
-        // This insert has no existence check, so running it again adds duplicate location rows. It
+        // Site links that already exist are skipped, so running it again adds no duplicate location rows. It
         // also links every active site to categories with this name, including ones that were
         // created earlier.
         Execute.Sql(@"
@@ -52,6 +52,11 @@ public class AddCustomerComplaintTaskCategoryAndSiteMapping : Migration
             WHERE tc.name = 'Customer Complaints'
               AND o.status = 1
               AND s.status = 1
+              AND NOT EXISTS (
+                  SELECT 1 FROM task_category_locations tcl
+                  WHERE tcl.task_category_id = tc.id
+                    AND tcl.location_id = s.id
+              )
         ");
     }
 
