@@ -54,6 +54,11 @@ namespace IncidentReporter.Migrations.Migrations.sprint_37
             WHERE tc.name = 'Inspections'
               AND o.status = 1
               AND s.status = 1
+              AND NOT EXISTS (
+                  SELECT 1 FROM task_category_locations tcl
+                  WHERE tcl.task_category_id = tc.id
+                    AND tcl.location_id = s.id
+              )
         ");
         }
 
