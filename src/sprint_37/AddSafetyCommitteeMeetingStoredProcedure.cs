@@ -21,8 +21,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_37
             // < r5 and count >= r5, or when r0 > r5 and count <= r5; otherwise it is 0. Otherwise
             // the direction comes from r0 and r5: with r1..r5 = 1,2,3,4,5 ascending, a count of 3
             // gives rating 3, and a count of 5 or more gives 5. Any NULL threshold yields rating
-            // 0. The NOT FOUND handler also fires on empty lookup SELECTs, so done should stay 0
-            // until the cursor opens. The date window covers whole days, from 00:00:00 on the
+            // 0. The NOT FOUND handler also fires on empty lookup SELECTs, so done is set back to 0
+            // just before the cursor opens. The date window covers whole days, from 00:00:00 on the
             // start date to 23:59:59 on the end date.
             Execute.Sql(@"CREATE PROCEDURE sp_plantkpi_safety_committee_meeting(
                 IN in_org_id INT,
@@ -106,6 +106,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_37
                     SET open_status_id = -1;
                 END IF;
 
+                SET done = 0;
                 OPEN cur;
 
                 site_loop: LOOP
