@@ -3,8 +3,8 @@ using FluentMigrator;
 namespace IncidentReporter.Migrations.Migrations.sprint_37
 {
     /// <summary>
-    /// The ppe_id values are dropped, not copied into entity_id, so the link from existing rows to
-    /// their issues is lost.
+    /// The ppe_id values are copied into entity_id before ppe_id is dropped, so existing rows keep
+    /// the link to their issues.
     /// </summary>
     [Migration(260128115801)]
     public class ModifyPpeHistoryTable : Migration
@@ -20,11 +20,13 @@ namespace IncidentReporter.Migrations.Migrations.sprint_37
             // Modify table: replace ppe_id with entity_id + entity_type
             Execute.Sql(@"
         ALTER TABLE ppe_history
-            DROP COLUMN ppe_id,
             ADD COLUMN entity_id INT(10) UNSIGNED NOT NULL AFTER id,
             ADD COLUMN entity_type ENUM('PPEItem','PPEIssue') NOT NULL
                 DEFAULT 'PPEIssue';
     ");
+            Execute.Sql("SET SQL_SAFE_UPDATES = 0;");
+            Execute.Sql("UPDATE ppe_history SET entity_id = ppe_id;");
+            Execute.Sql("ALTER TABLE ppe_history DROP COLUMN ppe_id;");
         }
 
         /// <summary>
