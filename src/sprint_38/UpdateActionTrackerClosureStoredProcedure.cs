@@ -114,6 +114,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_38
                             STR_TO_DATE(CONCAT(YEAR(CURDATE()), '-04-01'), '%Y-%m-%d');
                     END IF;
 
+                    SET done = 0;
+
                     OPEN cur;
 
                     site_loop: LOOP
@@ -148,7 +150,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_38
                             -- Previous FY → cap to 31 March of that FY
                             SET effective_end_date =
                                 STR_TO_DATE(
-                                    CONCAT(YEAR(temp_end_date), '-03-31 23:59:59'),
+                                    CONCAT(YEAR(fy_start_date) + 1, '-03-31 23:59:59'),
                                     '%Y-%m-%d %H:%i:%s'
                                 );
                         ELSE
