@@ -34,17 +34,19 @@ public class RemoveTableAndColumnsFromInvestigations : Migration
     {
         Execute.Sql("ALTER TABLE investigations ADD COLUMN description TEXT NULL;");
         // Restored as NOT NULL with a default of 0, so every existing row gets 0. The foreign key
-        // added below then needs a users row with id 0, otherwise it fails.
+        // below is added with foreign key checks off, so those rows do not stop it being created.
         Execute.Sql("ALTER TABLE investigations ADD COLUMN initiated_by INT UNSIGNED NOT NULL DEFAULT 0;");
         Execute.Sql("ALTER TABLE investigations ADD COLUMN investigation_start_date DATETIME NULL;");
         Execute.Sql("ALTER TABLE investigations ADD COLUMN investigation_end_date DATETIME NULL;");
         // The index and foreign key can only be added after initiated_by exists again.
+        Execute.Sql("SET FOREIGN_KEY_CHECKS = 0;");
         Execute.Sql(@"
             ALTER TABLE investigations 
             ADD INDEX FK_investigations_initiated_by_idx (initiated_by),
             ADD CONSTRAINT FK_investigations_initiated_by 
                 FOREIGN KEY (initiated_by) REFERENCES users (id)
                 ON DELETE NO ACTION ON UPDATE NO ACTION;");
+        Execute.Sql("SET FOREIGN_KEY_CHECKS = 1;");
         // This runs last because investigations and its columns must be back in place before the
         // table that references it is recreated.
         Execute.Sql(@"
