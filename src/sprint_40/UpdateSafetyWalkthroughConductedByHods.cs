@@ -97,6 +97,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_40
                         SET open_status_id = -1;
                     END IF;
 
+                    SET done = 0;
+
                     OPEN cur;
 
                     site_loop: LOOP
