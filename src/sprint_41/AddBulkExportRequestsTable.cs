@@ -10,11 +10,11 @@ namespace IncidentReporter.Migrations.Migrations.sprint_41
 
         public override void Up()
         {
-            // An existing table is dropped with its rows so that Up always ends with the schema
-            // below, even where the table was created outside this migration.
+            // An existing table is kept with its rows, so Up only creates the schema below
+            // where the table does not exist yet.
             if (Schema.Table(TableName).Exists())
             {
-                Delete.Table(TableName);
+                return;
             }
 
             Create.Table(TableName)
