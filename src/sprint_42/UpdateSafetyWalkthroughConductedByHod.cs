@@ -30,8 +30,8 @@ public class UpdateSafetyWalkthroughConductedByHod : Migration
         // replaced with -1, so the count becomes 0 rather than matching NULL. For periods ending
         // on or after the cutoff date, a task only counts if at least 10 of its child tasks have
         // status 1. The CONTINUE handler for NOT FOUND is also set by the lookup SELECT ... INTO
-        // statements, so if one of them finds no row, done is already 1 and the loop exits before
-        // the first site is updated.
+        // statements, so done is reset to 0 before the cursor is opened and the loop still
+        // visits every site.
         Execute.Sql(@"CREATE PROCEDURE sp_plantkpi_safety_walkthrough_by_hod(
                     IN in_org_id INT,
                     IN in_plant_kpi_master_lookup_id INT,
@@ -119,6 +119,8 @@ public class UpdateSafetyWalkthroughConductedByHod : Migration
                     IF open_status_id IS NULL THEN
                         SET open_status_id = -1;
                     END IF;
+
+                    SET done = 0;
 
                     OPEN cur;
 
