@@ -112,6 +112,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_42
                         SET open_status_id = -1;
                     END IF;
 
+                    SET done = 0;
+
                     OPEN cur;
 
                     site_loop: LOOP
