@@ -4,7 +4,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_49
 {
     /// <summary>
     /// Allows library_v2 rows with no site. The foreign key and the composite index are dropped
-    /// first because both include site_id.
+    /// first because both include site_id, and are added again once the column is changed.
     /// </summary>
     [Migration(260710110000)]
     public class MakeLibraryV2SiteIdNullable : Migration
@@ -20,6 +20,13 @@ namespace IncidentReporter.Migrations.Migrations.sprint_49
 
             ALTER TABLE `library_v2`
             MODIFY COLUMN `site_id` INT UNSIGNED NULL DEFAULT NULL;
+
+            ALTER TABLE `library_v2`
+            ADD INDEX `idx_library_org_site_category` (`organisation_id`, `site_id`, `category_id`);
+
+            ALTER TABLE `library_v2`
+            ADD CONSTRAINT `fk_library_site`
+                FOREIGN KEY (`site_id`) REFERENCES `incident_locations` (`id`);
         ");
         }
 
@@ -30,6 +37,12 @@ namespace IncidentReporter.Migrations.Migrations.sprint_49
         public override void Down()
         {
             Execute.Sql(@"
+            ALTER TABLE `library_v2`
+            DROP FOREIGN KEY `fk_library_site`;
+
+            ALTER TABLE `library_v2`
+            DROP INDEX `idx_library_org_site_category`;
+
             ALTER TABLE `library_v2`
             MODIFY COLUMN `site_id` INT UNSIGNED NOT NULL;
 
