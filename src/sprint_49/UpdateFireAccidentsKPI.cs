@@ -102,17 +102,18 @@ namespace IncidentReporter.Migrations.Migrations.sprint_49
                 END IF;
 
                 -- Get Fire & Others category for this site
-                SELECT imic.id
-                INTO fao_category_id
-                FROM incident_management_incident_categories imic
-                JOIN incident_management_incident_category_sites imics
-                    ON imics.category_id = imic.id
-                WHERE imic.status = 1
-                  AND imics.status = 1
-                  AND imic.organisation_id = in_org_id
-                  AND imics.site_id = temp_site_id
-                  AND imic.category_name LIKE '%Fire%'
-                LIMIT 1;
+                SET fao_category_id = (
+                    SELECT imic.id
+                    FROM incident_management_incident_categories imic
+                    JOIN incident_management_incident_category_sites imics
+                        ON imics.category_id = imic.id
+                    WHERE imic.status = 1
+                      AND imics.status = 1
+                      AND imic.organisation_id = in_org_id
+                      AND imics.site_id = temp_site_id
+                      AND imic.category_name LIKE '%Fire%'
+                    LIMIT 1
+                );
 
                 -- Null check before counting
                 IF fao_category_id IS NULL THEN
