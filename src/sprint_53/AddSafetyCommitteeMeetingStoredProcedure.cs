@@ -123,6 +123,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_53
                     SET open_status_id = -1;
                 END IF;
 
+                SET done = 0;
                 OPEN cur;
 
                 site_loop: LOOP
@@ -343,6 +344,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_53
                     SET open_status_id = -1;
                 END IF;
 
+                SET done = 0;
                 OPEN cur;
 
                 site_loop: LOOP
