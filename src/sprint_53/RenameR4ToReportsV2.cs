@@ -10,7 +10,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_53
     public class RenameR4ToReportsV2 : Migration
     {
         /// <summary>
-        /// Tables are renamed before their columns, because the column checks look them up under
+        /// Tables are renamed before their columns, because the column statements refer to them by
         /// the new table names.
         /// </summary>
         public override void Up()
@@ -31,14 +31,14 @@ namespace IncidentReporter.Migrations.Migrations.sprint_53
             }
 
             // Rename columns in reports_v2
-            if (Schema.Table("reports_v2").Column("r4_state").Exists())
+            if (Schema.Table("reports_v2").Column("r4_state").Exists() || Schema.Table("r4").Column("r4_state").Exists())
             {
                 // CHANGE COLUMN restates the whole definition, so the type and NOT NULL must match
                 // the current column; anything left out, such as a default or a comment, is lost.
                 Execute.Sql("ALTER TABLE reports_v2 CHANGE COLUMN r4_state reports_v2_state VARCHAR(500) NOT NULL;");
             }
 
-            if (Schema.Table("reports_v2").Column("r4_state_type_id").Exists())
+            if (Schema.Table("reports_v2").Column("r4_state_type_id").Exists() || Schema.Table("r4").Column("r4_state_type_id").Exists())
             {
                 // The type stays INT UNSIGNED NOT NULL so the column keeps its existing
                 // definition.
@@ -46,7 +46,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_53
             }
 
             // Rename columns in report_checks_v2
-            if (Schema.Table("report_checks_v2").Column("r4_id").Exists())
+            if (Schema.Table("report_checks_v2").Column("r4_id").Exists() || Schema.Table("r4_checks").Column("r4_id").Exists())
             {
                 // This column is INT NOT NULL, not unsigned, which differs from the state type
                 // column above.
