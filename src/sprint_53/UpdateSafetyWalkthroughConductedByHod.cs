@@ -90,6 +90,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_53
                         SET safety_walk_category_id = -1;
                     END IF;
 
+                    SET done = 0;
+
                     OPEN cur;
 
                     site_loop: LOOP
@@ -270,6 +272,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_53
                     IF open_status_id IS NULL THEN
                         SET open_status_id = -1;
                     END IF;
+
+                    SET done = 0;
 
                     OPEN cur;
 
