@@ -95,8 +95,15 @@ internal static class AuditDatesReconciler
 
             if (outcome.Checks != null)
             {
-                UpdateChecks(connection, transaction, organisationId, audit.Id, outcome.Checks);
+                UpdateChecks(connection, transaction, organisationId, audit.Id, audit.ChecksJson!, outcome.Checks);
                 checksFilled++;
+            }
+
+            // Later checks rows of the same audit are settled against the columns as just written.
+            foreach (var row in audits.Where(a => a.Id == audit.Id))
+            {
+                row.StartDate = outcome.StartDate;
+                row.EndDate = outcome.EndDate;
             }
 
             // An audit counts as unchanged only when neither its columns nor its checks were
@@ -541,21 +548,23 @@ internal static class AuditDatesReconciler
         command.ExecuteNonQuery();
     }
 
-    private static void UpdateChecks(IDbConnection connection, IDbTransaction transaction, int organisationId, int auditId, JObject checks)
+    private static void UpdateChecks(IDbConnection connection, IDbTransaction transaction, int organisationId, int auditId, string previousChecks, JObject checks)
     {
         using var command = connection.CreateCommand();
         command.Transaction = transaction;
-        // Every active checks row of the audit gets the same rewritten record.
+        // Only the active checks row that still holds the record that was read is rewritten.
         command.CommandText = @"
                 UPDATE audit_checks_v2
                 SET checks = @Checks
                 WHERE audit_id = @AuditId
                   AND organisation_id = @OrgId
-                  AND status = @Active";
+                  AND status = @Active
+                  AND checks = @PreviousChecks";
         AddParameter(command, "@Checks", checks.ToString(Formatting.None));
         AddParameter(command, "@AuditId", auditId);
         AddParameter(command, OrgIdParameter, organisationId);
         AddParameter(command, "@Active", ActiveStatus);
+        AddParameter(command, "@PreviousChecks", previousChecks);
         command.ExecuteNonQuery();
     }
 
