@@ -24,6 +24,8 @@ namespace IncidentReporter.Migrations.Tests
 
         public Dictionary<string, (DateTime? Start, DateTime? End, string Checks)> Before { get; }
         public Dictionary<string, (DateTime? Start, DateTime? End, string Checks)> After { get; }
+        public List<string> TwoChecksRowsBefore { get; }
+        public List<string> TwoChecksRowsAfter { get; }
         public RunResult MissingOrganisationRun { get; }
         public Dictionary<string, (DateTime? Start, DateTime? End, string Checks)> AfterMissingOrganisation { get; }
         public RunResult Run { get; }
@@ -40,7 +42,7 @@ namespace IncidentReporter.Migrations.Tests
             var site = Db.Insert("incident_locations", new { name = "Plant", organisation_id = Organisation });
             var category = Db.Insert("category_configurations", new { organisation_id = Organisation, module_id = 1, name = "Audit", configuration = Json(Category) });
 
-            void Audit(string uid, DateTime? start, DateTime? end, string checks)
+            long Audit(string uid, DateTime? start, DateTime? end, string checks)
             {
                 var id = Db.Insert("audits_v2", new
                 {
@@ -48,6 +50,7 @@ namespace IncidentReporter.Migrations.Tests
                     audit_state = "Open", audit_state_type_id = 1, created_by = 1, modified_by = 1,
                 });
                 Db.Insert("audit_checks_v2", new { audit_id = id, organisation_id = Organisation, checks, created_by = 1, modified_by = 1 });
+                return id;
             }
 
             Audit("dates", null, null, Checks("{'Id':'c1','Check':'Start Date','Type':'date','Value':'12-May-2026'},{'Id':'c2','Check':'End Date','Type':'date','Value':'12-May-2026'}"));
@@ -58,7 +61,11 @@ namespace IncidentReporter.Migrations.Tests
             Audit("id-taken", new DateTime(2026, 5, 3, 0, 0, 0), null, Checks("{'Id':'C1','Check':'Auditor','Type':'text','Value':'A'}"));
             Audit("not-json", new DateTime(2026, 5, 4, 0, 0, 0), null, "{'Sections': [");
             Audit("not-a-date", new DateTime(2026, 5, 4, 0, 0, 0), null, Checks("{'Id':'c1','Check':'Start Date','Type':'date','Value':'soon'}"));
+            var twoRows = Audit("two-rows", new DateTime(2026, 5, 1, 4, 0, 0), new DateTime(2026, 5, 2, 12, 0, 0), Checks("{'Id':'c1','Check':'Start Date','Type':'date','Value':''},{'Id':'c2','Check':'End Date','Type':'date','Value':''},{'Id':'n','Check':'Notes','Type':'text','Value':'a'}"));
+            Db.Insert("audit_checks_v2", new { audit_id = twoRows, organisation_id = Organisation, checks = Checks("{'Id':'c1','Check':'Start Date','Type':'date','Value':'12-May-2026'},{'Id':'c2','Check':'End Date','Type':'date','Value':'12-May-2026'},{'Id':'n','Check':'Notes','Type':'text','Value':'b'}"), created_by = 1, modified_by = 1 });
+            List<string> TwoChecksRows() => Db.Rows("SELECT checks FROM audit_checks_v2 WHERE audit_id = @id ORDER BY id", ("@id", twoRows)).Select(row => (string)row[0]).ToList();
             Before = Audits();
+            TwoChecksRowsBefore = TwoChecksRows();
 
             MigrationProgram.MarkPending(MigrationProgram.VersionOf<ReconcileOrg262AuditDates>());
             MissingOrganisationRun = MigrationProgram.Run();
@@ -67,6 +74,7 @@ namespace IncidentReporter.Migrations.Tests
             MigrationProgram.MarkPending(MigrationProgram.VersionOf<ReconcileOrg264AuditDates>());
             Run = MigrationProgram.Run();
             After = Audits();
+            TwoChecksRowsAfter = TwoChecksRows();
 
             Db.Execute("UPDATE organisations SET timezone_id = NULL WHERE id = @id", ("@id", Organisation));
             MigrationProgram.MarkPending(MigrationProgram.VersionOf<ReconcileOrg264AuditDates>());
@@ -79,7 +87,7 @@ namespace IncidentReporter.Migrations.Tests
         private static string Checks(string checks) => Json("{'Sections':[{'SectionId':'s1','Checks':[" + checks + "]}]}");
 
         private static Dictionary<string, (DateTime?, DateTime?, string)> Audits() =>
-            Db.Rows("SELECT a.uid, a.start_date, a.end_date, c.checks FROM audits_v2 a JOIN audit_checks_v2 c ON c.audit_id = a.id")
+            Db.Rows("SELECT a.uid, a.start_date, a.end_date, c.checks FROM audits_v2 a JOIN audit_checks_v2 c ON c.audit_id = a.id WHERE a.uid <> 'two-rows'")
                 .ToDictionary(row => (string)row[0], row => ((DateTime?)row[1], (DateTime?)row[2], (string)row[3]));
     }
 
@@ -111,6 +119,16 @@ namespace IncidentReporter.Migrations.Tests
             Assert.Equal(new DateTime(2026, 5, 12, 18, 29, 59), run.After["dates"].End);
             Assert.Equal(new DateTime(2026, 5, 12, 6, 0, 0), run.After["moments"].Start);
             Assert.Equal(new DateTime(2026, 5, 12, 14, 30, 0), run.After["moments"].End);
+        }
+
+        [Fact]
+        public void EachActiveChecksRowOfAnAuditKeepsItsOwnRecord()
+        {
+            var filled = ChecksOf(run.TwoChecksRowsAfter[0]);
+
+            Assert.Equal(run.TwoChecksRowsBefore[1], run.TwoChecksRowsAfter[1]);
+            Assert.NotEqual("", (string)filled[0]["Value"]);
+            Assert.Equal("a", (string)filled[2]["Value"]);
         }
 
         [Fact]
