@@ -63,6 +63,7 @@ BEGIN
          AND ukmc.status = 1
         JOIN user_kpis AS uk
           ON uk.user_kpi_master_config_id = ukmc.id
+         AND uk.status = 1
         WHERE ukm.organisation_id = in_org_id
           AND ukm.status = 1
         GROUP BY uk.user_id, ukm.id;

@@ -67,6 +67,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_34
                 AND c.status = 1
             LIMIT 1;
 
+            SET done = 0;
+
             OPEN cur;
 
             site_loop: LOOP

@@ -79,6 +79,8 @@ public class UpdateSafetyCommitteeSp : Migration
                       AND c.status = 1
                     LIMIT 1;
 
+                    SET done = 0;
+
                     OPEN cur;
 
                     site_loop: LOOP
