@@ -102,21 +102,6 @@ namespace IncidentReporter.Migrations.Migrations.sprint_36
                         SET closed_status_id = -1;
                     END IF;
 
-                    -- Compute Financial Year (YTD) start date
-                    IF MONTH(CURDATE()) < 4 THEN
-                        SET fy_start_date =
-                            STR_TO_DATE(
-                                CONCAT(YEAR(CURDATE()) - 1, '-04-01 00:00:00'),
-                                '%Y-%m-%d %H:%i:%s'
-                            );
-                    ELSE
-                        SET fy_start_date =
-                            STR_TO_DATE(
-                                CONCAT(YEAR(CURDATE()), '-04-01 00:00:00'),
-                                '%Y-%m-%d %H:%i:%s'
-                            );
-                    END IF;
-
                     SET done = 0;
 
                     OPEN cur;
@@ -133,11 +118,20 @@ namespace IncidentReporter.Migrations.Migrations.sprint_36
                             LEAVE site_loop;
                         END IF;
 
-                        SET fy_start_date =
-                            STR_TO_DATE(
-                                CONCAT(IF(MONTH(temp_end_date) < 4, YEAR(temp_end_date) - 1, YEAR(temp_end_date)), '-04-01 00:00:00'),
-                                '%Y-%m-%d %H:%i:%s'
-                            );
+                        -- Compute Financial Year (YTD) start date from the KPI end date
+                        IF MONTH(temp_end_date) < 4 THEN
+                            SET fy_start_date =
+                                STR_TO_DATE(
+                                    CONCAT(YEAR(temp_end_date) - 1, '-04-01 00:00:00'),
+                                    '%Y-%m-%d %H:%i:%s'
+                                );
+                        ELSE
+                            SET fy_start_date =
+                                STR_TO_DATE(
+                                    CONCAT(YEAR(temp_end_date), '-04-01 00:00:00'),
+                                    '%Y-%m-%d %H:%i:%s'
+                                );
+                        END IF;
 
                         -- Count total tasks (YTD)
                         SELECT IFNULL(COUNT(*), 0)
