@@ -1,6 +1,6 @@
 -- Schema that the migrations start from: the tables (and the columns, keys and rows of them)
--- that migrations alter, fill or reference but never create. Loaded by db/start.sh into a new
--- telmevo_staging; it carries no migration number.
+-- that migrations alter, fill or reference but never create, and those that the stored procedures
+-- they install read. Loaded by db/start.sh into a new telmevo_staging; it carries no migration number.
 
 -- Tables are in name order; a foreign key may name a table that comes later.
 SET FOREIGN_KEY_CHECKS = 0;
@@ -100,7 +100,10 @@ CREATE TABLE audits (
 
 CREATE TABLE batch_participants (
   id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  marks INT
+  marks INT,
+  batch_id INT,
+  user_id INT UNSIGNED,
+  status TINYINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE checklist_reponses (
@@ -127,13 +130,20 @@ CREATE TABLE checks_types_supported (
 
 CREATE TABLE course_batches (
   id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  batch_status ENUM('DRAFT', 'COMPLETED', 'PLANNED', 'STOPPED') NOT NULL
+  batch_status ENUM('DRAFT', 'COMPLETED', 'PLANNED', 'STOPPED') NOT NULL,
+  course_id INT,
+  start_date DATETIME,
+  status TINYINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE courses (
   id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   description VARCHAR(1000) NOT NULL,
-  status TINYINT NOT NULL DEFAULT 1
+  status TINYINT NOT NULL DEFAULT 1,
+  organisation_id INT UNSIGNED,
+  course_weeks INT,
+  course_days INT,
+  course_hrs INT
 );
 
 CREATE TABLE dashboard_users (
@@ -172,9 +182,21 @@ CREATE TABLE incident_locations (
   short_code VARCHAR(20)
 );
 
+CREATE TABLE incident_sites (
+  id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  user_id INT UNSIGNED NOT NULL,
+  incident_location_id INT UNSIGNED NOT NULL
+);
+
 CREATE TABLE incidents (
   id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  incident_status ENUM('Open', 'Resolved', 'Closed')
+  incident_status ENUM('Open', 'Resolved', 'Closed'),
+  organisation_id INT UNSIGNED,
+  location_id INT UNSIGNED,
+  division_id INT UNSIGNED,
+  user_id INT UNSIGNED,
+  incident_created_on DATETIME,
+  status TINYINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE inspection_history (
@@ -533,6 +555,13 @@ CREATE TABLE risk_assessments (
   modified_on DATETIME
 );
 
+CREATE TABLE task_assignees (
+  id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  task_id INT NOT NULL,
+  user_id INT UNSIGNED NOT NULL,
+  status TINYINT NOT NULL DEFAULT 1
+);
+
 CREATE TABLE task_categories (
   id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
   name VARCHAR(255),
@@ -580,7 +609,10 @@ CREATE TABLE tasks (
   task_title VARCHAR(255) NOT NULL,
   due_date DATETIME NOT NULL,
   status TINYINT NOT NULL DEFAULT 1,
-  priority TINYINT NOT NULL
+  priority TINYINT NOT NULL,
+  task_status INT,
+  created_on DATETIME,
+  created_by INT UNSIGNED
 );
 
 CREATE TABLE timezones (
@@ -632,7 +664,10 @@ CREATE TABLE user_kpis (
   acm_module_id INT NOT NULL,
   module_category_id INT NOT NULL,
   start_date DATE NOT NULL,
-  end_date DATE NOT NULL
+  end_date DATE NOT NULL,
+  organisation_id INT UNSIGNED,
+  expected_numbers INT,
+  status TINYINT NOT NULL DEFAULT 1
 );
 
 CREATE TABLE user_logins (
