@@ -30,6 +30,12 @@ namespace IncidentReporter.Migrations.Tests
                 return Db.Rows("SELECT achieved_number, achieved_rating FROM site_kpis WHERE plant_kpi_master_config_id = @config ORDER BY id", ("@config", Config))
                     .Select(row => (Convert.ToInt64(row[0]), Convert.ToInt64(row[1]))).ToArray();
             }
+
+            public void Tasks(long site, int count, DateTime createdOn)
+            {
+                for (var i = 0; i < count; i++)
+                    Db.Insert("tasks", new { organisation_id = Organisation, site_id = site, task_title = "Task", due_date = createdOn, priority = 1, created_on = createdOn });
+            }
         }
 
         private sealed record EmployeeKpi(long Organisation, long User, long Master, long Lookup, long Config, long Closed, long Open)
@@ -87,20 +93,14 @@ namespace IncidentReporter.Migrations.Tests
             return new EmployeeKpi(organisation, user, master, lookup, config, closed, open);
         }
 
-        private static void Tasks(PlantKpi kpi, long site, int count, DateTime createdOn)
-        {
-            for (var i = 0; i < count; i++)
-                Db.Insert("tasks", new { organisation_id = kpi.Organisation, site_id = site, task_title = "Task", due_date = createdOn, priority = 1, created_on = createdOn });
-        }
-
         [Fact]
         public void PlantTasksCountsAndRatesEachSitesTasksOfItsPeriod()
         {
             var kpi = NewPlantKpi("Number");
-            Tasks(kpi, kpi.Sites[0], 2, March);
-            Tasks(kpi, kpi.Sites[0], 1, new DateTime(2026, 12, 31, 18, 0, 0));
-            Tasks(kpi, kpi.Sites[0], 1, new DateTime(2025, 12, 31));
-            Tasks(kpi, kpi.Sites[1], 1, March);
+            kpi.Tasks(kpi.Sites[0], 2, March);
+            kpi.Tasks(kpi.Sites[0], 1, new DateTime(2026, 12, 31, 18, 0, 0));
+            kpi.Tasks(kpi.Sites[0], 1, new DateTime(2025, 12, 31));
+            kpi.Tasks(kpi.Sites[1], 1, March);
 
             Assert.Equal(new[] { (3L, 3L), (1L, 1L) }, kpi.Call("sp_plantkpi_tasks"));
         }
@@ -144,8 +144,8 @@ namespace IncidentReporter.Migrations.Tests
         public void BinaryUnitGivesFiveOnlyToASiteThatReachesTheTopThreshold()
         {
             var kpi = NewPlantKpi("Binary");
-            Tasks(kpi, kpi.Sites[0], 5, March);
-            Tasks(kpi, kpi.Sites[1], 4, March);
+            kpi.Tasks(kpi.Sites[0], 5, March);
+            kpi.Tasks(kpi.Sites[1], 4, March);
 
             Assert.Equal(new[] { (5L, 5L), (4L, 0L) }, kpi.Call("sp_plantkpi_tasks"));
         }
