@@ -48,12 +48,12 @@ public class AddUserConsentTable : Migration
 
     public override void Down()
     {
-        // Steps run in reverse of Up. The constraint and foreign keys are removed before the table
-        // is dropped.
+        // The foreign keys go before the constraint, which backs the user key, and all of them
+        // before the table is dropped.
         Delete.Column("user_consent_required").FromTable("organisation_settings");
-        Delete.UniqueConstraint("uq_user_org").FromTable("user_registration_consents");
         Delete.ForeignKey("fk_user_consents_user").OnTable("user_registration_consents");
         Delete.ForeignKey("fk_user_consents_org").OnTable("user_registration_consents");
+        Delete.UniqueConstraint("uq_user_org").FromTable("user_registration_consents");
         Delete.Table("user_registration_consents");
     }
 }

@@ -390,50 +390,15 @@ namespace IncidentReporter.Migrations.Migrations.sprint_16
 
         /// <summary>
         /// Within each table, foreign keys are dropped before indexes. MySQL refuses to drop an
-        /// index that a foreign key still needs, so reversing that order makes Down fail.
+        /// index that a foreign key still needs, so reversing that order makes Down fail. For the
+        /// same reason a table goes only after the tables whose keys reference it: medical_records
+        /// after its child tables, and the three lookup tables last.
         /// </summary>
         public override void Down()
         {
             // The table drop would also remove these indexes. The explicit index drops are
             // harmless only while each named index still exists, because dropping a missing index
             // raises an error.
-            Delete.ForeignKey("medical_exam_types_organisation_id_foreign").OnTable("medical_exam_types");
-            Delete.Index("idx_organisation_id").OnTable("medical_exam_types");
-            Delete.Index("idx_name").OnTable("medical_exam_types");
-            Delete.Index("idx_status").OnTable("medical_exam_types");
-            Delete.Table("medical_exam_types");
-
-            Delete.ForeignKey("medical_statuses_organisation_id_foreign").OnTable("medical_statuses");
-            Delete.Index("idx_organisation_id").OnTable("medical_statuses");
-            Delete.Index("idx_name").OnTable("medical_statuses");
-            Delete.Index("idx_position").OnTable("medical_statuses");
-            Delete.Index("idx_status").OnTable("medical_statuses");
-            Delete.Table("medical_statuses");
-
-            Delete.ForeignKey("medical_results_organisation_id_foreign").OnTable("medical_results");
-            Delete.Index("idx_organisation_id").OnTable("medical_results");
-            Delete.Index("idx_name").OnTable("medical_results");
-            Delete.Index("idx_status").OnTable("medical_results");
-            Delete.Table("medical_results");
-
-            // All seven outgoing foreign keys of medical_records must be gone before its indexes
-            // are dropped, for the same MySQL rule.
-            Delete.ForeignKey("medical_records_result_id_foreign").OnTable("medical_records");
-            Delete.ForeignKey("medical_records_medical_type_id_foreign").OnTable("medical_records");
-            Delete.ForeignKey("medical_records_status_id_foreign").OnTable("medical_records");
-            Delete.ForeignKey("medical_records_company_id_foreign").OnTable("medical_records");
-            Delete.ForeignKey("medical_records_user_id_foreign").OnTable("medical_records");
-            Delete.ForeignKey("medical_records_site_id_foreign").OnTable("medical_records");
-            Delete.ForeignKey("medical_records_organisation_id_foreign").OnTable("medical_records");
-            Delete.Index("idx_organisation_id").OnTable("medical_records");
-            Delete.Index("idx_site_id").OnTable("medical_records");
-            Delete.Index("idx_user_id").OnTable("medical_records");
-            Delete.Index("idx_company_id").OnTable("medical_records");
-            Delete.Index("idx_status_id").OnTable("medical_records");
-            Delete.Index("idx_medical_type_id").OnTable("medical_records");
-            Delete.Index("idx_result_id").OnTable("medical_records");
-            Delete.Table("medical_records");
-
             Delete.ForeignKey("medical_checks_medical_record_id_foreign").OnTable("medical_checks");
             Delete.Index("idx_medical_record_id").OnTable("medical_checks");
             Delete.Index("idx_created_by").OnTable("medical_checks");
@@ -495,6 +460,43 @@ namespace IncidentReporter.Migrations.Migrations.sprint_16
             Delete.Index("idx_user_id").OnTable("medical_reminders");
             Delete.Index("idx_status").OnTable("medical_reminders");
             Delete.Table("medical_reminders");
+
+            // All seven outgoing foreign keys of medical_records must be gone before its indexes
+            // are dropped, for the same MySQL rule.
+            Delete.ForeignKey("medical_records_result_id_foreign").OnTable("medical_records");
+            Delete.ForeignKey("medical_records_medical_type_id_foreign").OnTable("medical_records");
+            Delete.ForeignKey("medical_records_status_id_foreign").OnTable("medical_records");
+            Delete.ForeignKey("medical_records_company_id_foreign").OnTable("medical_records");
+            Delete.ForeignKey("medical_records_user_id_foreign").OnTable("medical_records");
+            Delete.ForeignKey("medical_records_site_id_foreign").OnTable("medical_records");
+            Delete.ForeignKey("medical_records_organisation_id_foreign").OnTable("medical_records");
+            Delete.Index("idx_organisation_id").OnTable("medical_records");
+            Delete.Index("idx_site_id").OnTable("medical_records");
+            Delete.Index("idx_user_id").OnTable("medical_records");
+            Delete.Index("idx_company_id").OnTable("medical_records");
+            Delete.Index("idx_status_id").OnTable("medical_records");
+            Delete.Index("idx_medical_type_id").OnTable("medical_records");
+            Delete.Index("idx_result_id").OnTable("medical_records");
+            Delete.Table("medical_records");
+
+            Delete.ForeignKey("medical_exam_types_organisation_id_foreign").OnTable("medical_exam_types");
+            Delete.Index("idx_organisation_id").OnTable("medical_exam_types");
+            Delete.Index("idx_name").OnTable("medical_exam_types");
+            Delete.Index("idx_status").OnTable("medical_exam_types");
+            Delete.Table("medical_exam_types");
+
+            Delete.ForeignKey("medical_statuses_organisation_id_foreign").OnTable("medical_statuses");
+            Delete.Index("idx_organisation_id").OnTable("medical_statuses");
+            Delete.Index("idx_name").OnTable("medical_statuses");
+            Delete.Index("idx_position").OnTable("medical_statuses");
+            Delete.Index("idx_status").OnTable("medical_statuses");
+            Delete.Table("medical_statuses");
+
+            Delete.ForeignKey("medical_results_organisation_id_foreign").OnTable("medical_results");
+            Delete.Index("idx_organisation_id").OnTable("medical_results");
+            Delete.Index("idx_name").OnTable("medical_results");
+            Delete.Index("idx_status").OnTable("medical_results");
+            Delete.Table("medical_results");
         }
     }
 }

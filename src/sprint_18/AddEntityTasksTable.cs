@@ -41,15 +41,15 @@ public class AddEntityTasksTable : Migration
     }
 
     /// <summary>
-    /// Indexes are dropped before the foreign keys on the same columns, which MySQL would otherwise
-    /// refuse while a key still depends on them.
+    /// Foreign keys are dropped before the indexes on the same columns, which MySQL refuses to
+    /// drop while a key still depends on them.
     /// </summary>
     public override void Down()
     {
-        Delete.Index("idx_entity_tasks_task_id").OnTable("entity_tasks");
-        Delete.Index("idx_entity_tasks_entity_id").OnTable("entity_tasks");
         Delete.ForeignKey("fk_entity_tasks_task_id").OnTable("entity_tasks");
         Delete.ForeignKey("fk_entity_tasks_acm_module_id").OnTable("entity_tasks");
+        Delete.Index("idx_entity_tasks_task_id").OnTable("entity_tasks");
+        Delete.Index("idx_entity_tasks_entity_id").OnTable("entity_tasks");
         Delete.Table("entity_tasks");
     }
 }

@@ -60,12 +60,12 @@ namespace IncidentReporter.Migrations.Migrations.sprint_19
         /// </summary>
         public override void Down()
         {
-            // Indexes and foreign keys are dropped before the table. This reverses the objects
-            // created in Up.
-            Delete.Index("idx_user_question_response_answers_response_id").OnTable("user_question_response_answers");
-            Delete.Index("idx_user_question_response_answers_option_id").OnTable("user_question_response_answers");
+            // Foreign keys and then the indexes they rest on are dropped before the table. This
+            // removes the objects created in Up.
             Delete.ForeignKey("fk_user_question_responses_answers_response_id").OnTable("user_question_response_answers");
             Delete.ForeignKey("fk_user_question_response_answers_option_id").OnTable("user_question_response_answers");
+            Delete.Index("idx_user_question_response_answers_response_id").OnTable("user_question_response_answers");
+            Delete.Index("idx_user_question_response_answers_option_id").OnTable("user_question_response_answers");
             Delete.Table("user_question_response_answers");
         }
     }

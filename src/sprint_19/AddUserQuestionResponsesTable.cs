@@ -49,8 +49,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_19
         {
             // The index and foreign key are named explicitly before the table is dropped, so
             // rollback removes every object that Up created.
-            Delete.Index("idx_user_question_responses_participant_quiz_id").OnTable("user_question_responses");
             Delete.ForeignKey("fk_user_question_responses").OnTable("user_question_responses");
+            Delete.Index("idx_user_question_responses_participant_quiz_id").OnTable("user_question_responses");
             Delete.Table("user_question_responses");
         }
     }

@@ -53,14 +53,14 @@ namespace IncidentReporter.Migrations.Migrations.sprint_21
 
         public override void Down()
         {
-            // Down undoes Up in reverse order: indexes, then the foreign key, then the table, and
-            // last the asset_types column.
+            // Down undoes Up: the foreign key, then the indexes (idx_assets backs that key), then
+            // the table, and last the asset_types column.
+            Delete.ForeignKey("FK_asset_checks_asset_id").OnTable("asset_checks");
+
             Delete.Index("idx_assets").OnTable("asset_checks");
             Delete.Index("idx_created_by").OnTable("asset_checks");
             Delete.Index("idx_modified_by").OnTable("asset_checks");
             Delete.Index("idx_status").OnTable("asset_checks");
-
-            Delete.ForeignKey("FK_asset_checks_asset_id").OnTable("asset_checks");
 
             Delete.Table("asset_checks");
 

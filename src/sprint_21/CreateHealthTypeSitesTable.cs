@@ -43,10 +43,10 @@ namespace IncidentReporter.Migrations.Migrations.sprint_21
         /// </summary>
         public override void Down()
         {
-            Delete.Index("idx_healthtype_sites_healthtype_id").OnTable("health_type_sites");
-            Delete.Index("idx_healthtype_sites_site_id").OnTable("health_type_sites");
             Delete.ForeignKey("fk_healthtype_sites_healthtype_id").OnTable("health_type_sites");
             Delete.ForeignKey("fk_healthtype_sites_site_id").OnTable("health_type_sites");
+            Delete.Index("idx_healthtype_sites_healthtype_id").OnTable("health_type_sites");
+            Delete.Index("idx_healthtype_sites_site_id").OnTable("health_type_sites");
             Delete.Table("health_type_sites");
         }
     }

@@ -32,14 +32,14 @@ namespace IncidentReporter.Migrations.Migrations.sprint_21
         }
 
         /// <summary>
-        /// Removes the indexes and the foreign key before the table. Dropping the table discards
+        /// Removes the foreign key and then the indexes before the table. Dropping the table discards
         /// every stored health type, so a rollback cannot be undone by running Up again.
         /// </summary>
         public override void Down()
         {
+            Delete.ForeignKey("fk_healthtype_org").OnTable("health_type");
             Delete.Index("idx_healthtype_org").OnTable("health_type");
             Delete.Index("idx_healthtype_name").OnTable("health_type");
-            Delete.ForeignKey("fk_healthtype_org").OnTable("health_type");
             Delete.Table("health_type");
         }
     }

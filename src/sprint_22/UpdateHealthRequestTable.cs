@@ -36,7 +36,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_22
             Delete.ForeignKey("fk_supervisor_id_user").OnTable("health_requests");
             Delete.ForeignKey("fk_type_of_illness_health").OnTable("health_requests");
             Delete.Column("type_of_illness_id").FromTable("health_requests");
-            Delete.Column("supervisor_id").FromTable("health_requests");
+            Alter.Column("supervisor_id").OnTable("health_requests").AsInt32().Nullable();
         }
     }
 }

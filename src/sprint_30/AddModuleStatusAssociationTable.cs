@@ -52,10 +52,7 @@ namespace IncidentReporter.Migrations.Migrations.sprint_30
 
         public override void Down()
         {
-            // Keys and the index are removed before the table so rollback reverses Up step by
-            // step.
-            Delete.Index("idx_module_status_association_org_srcmod_srcstatus_status").OnTable("module_status_association");
-
+            // Keys, then the index that backs the organisation key, are removed before the table.
             Delete.ForeignKey()
                 .FromTable("module_status_association").ForeignColumn("organisation_id")
                 .ToTable("organisations").PrimaryColumn("id");
@@ -67,6 +64,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_30
             Delete.ForeignKey()
                 .FromTable("module_status_association").ForeignColumn("modified_by")
                 .ToTable("users").PrimaryColumn("id");
+
+            Delete.Index("idx_module_status_association_org_srcmod_srcstatus_status").OnTable("module_status_association");
 
             Delete.Table("module_status_association");
         }

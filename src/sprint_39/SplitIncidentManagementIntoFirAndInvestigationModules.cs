@@ -207,6 +207,13 @@ namespace IncidentReporter.Migrations.Migrations.sprint_39
             SET modules = '{OldIncidentManagement}'
             WHERE modules = '{Fir}';
 
+            DELETE aaml
+            FROM {AcmAppModulesLookup} aaml
+            JOIN {OrganisationModules} om ON om.id = aaml.acm_portal_module_id
+            JOIN {AcmModules} am ON am.id = aaml.acm_app_module_id
+            WHERE om.modules = '{Investigation}'
+                AND am.name = '{AppInvestigation}';
+
             DELETE FROM {OrganisationModules}
             WHERE id = {InvestigationModuleId}
               AND modules = '{Investigation}';
@@ -220,13 +227,6 @@ namespace IncidentReporter.Migrations.Migrations.sprint_39
                 description =
                     'App interface for managing and viewing Incident-related data and reports'
             WHERE name = '{AppFir}';
-
-            DELETE aaml
-            FROM {AcmAppModulesLookup} aaml
-            JOIN {OrganisationModules} om ON om.id = aaml.acm_portal_module_id
-            JOIN {AcmModules} am ON am.id = aaml.acm_app_module_id
-            WHERE om.modules = '{Investigation}'
-                AND am.name = '{AppInvestigation}';
 
             DELETE FROM {AcmModules}
             WHERE name = '{AppInvestigation}';

@@ -72,11 +72,16 @@ namespace taskReporter.Migrations.sprint_21
         }
 
         /// <summary>
-        /// The drop order mirrors Up backwards. Rolling back drops the whole table, so any rows in
-        /// it are lost.
+        /// The foreign keys go before the indexes that back them. Rolling back drops the whole
+        /// table, so any rows in it are lost.
         /// </summary>
         public override void Down()
         {
+            // Remove foreign key constraints
+            Delete.ForeignKey("fk_task_id").OnTable("task_status_users");
+            Delete.ForeignKey("fk_task_status_id").OnTable("task_status_users");
+            Delete.ForeignKey("fk_task_status_user_id").OnTable("task_status_users");
+
             // Remove indexes
             Delete.Index("idx_task_status_users_org").OnTable("task_status_users");
             Delete.Index("idx_task_status_users_task").OnTable("task_status_users");
@@ -84,11 +89,6 @@ namespace taskReporter.Migrations.sprint_21
             Delete.Index("idx_task_status_users_user").OnTable("task_status_users");
             Delete.Index("idx_task_status_users_created_on").OnTable("task_status_users");
             Delete.Index("idx_task_status_users_modified_on").OnTable("task_status_users");
-
-            // Remove foreign key constraints
-            Delete.ForeignKey("fk_task_id").OnTable("task_status_users");
-            Delete.ForeignKey("fk_task_status_id").OnTable("task_status_users");
-            Delete.ForeignKey("fk_task_status_user_id").OnTable("task_status_users");
             
             // Drop the table
             Delete.Table("task_status_users");
