@@ -61,16 +61,16 @@ namespace IncidentReporter.Migrations.Migrations.sprint_32
         public override void Down()
         {
             // Mappings are removed before the categories they point to, so the foreign-key order
-            // holds. Both deletes cover every HIRA category, not only those inserted by Up.
+            // holds. Both deletes cover only the HIRA categories that Up inserted ('System').
             Execute.Sql(@"
                 DELETE tcl
                 FROM task_category_locations tcl
                 INNER JOIN task_categories tc 
                     ON tc.id = tcl.task_category_id
-                WHERE tc.name = 'HIRA';
+                WHERE tc.name = 'HIRA' AND tc.created_source = 'System';
             ");
             Delete.FromTable("task_categories")
-              .Row(new { name = "HIRA" });
+              .Row(new { name = "HIRA", created_source = "System" });
         }
     }
 }

@@ -71,12 +71,12 @@ public class AddCustomerComplaintTaskCategoryAndSiteMapping : Migration
             FROM task_category_locations tcl
             INNER JOIN task_categories tc 
                 ON tc.id = tcl.task_category_id
-            WHERE tc.name = 'Customer Complaints';
+            WHERE tc.name = 'Customer Complaints' AND tc.created_source = 'System';
         ");
 
         Execute.Sql(@"
             DELETE FROM task_categories
-            WHERE name = 'Customer Complaints';
+            WHERE name = 'Customer Complaints' AND created_source = 'System';
         ");
     }
 }

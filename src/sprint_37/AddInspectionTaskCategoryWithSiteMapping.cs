@@ -63,8 +63,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_37
         }
 
         /// <summary>
-        /// Removes the mappings before the categories they point to, then deletes every category
-        /// named Inspections.
+        /// Removes the mappings before the categories they point to, then deletes the Inspections
+        /// categories that Up inserted (created_source 'System').
         /// </summary>
         public override void Down()
         {
@@ -73,13 +73,12 @@ namespace IncidentReporter.Migrations.Migrations.sprint_37
                 FROM task_category_locations tcl
                 INNER JOIN task_categories tc 
                     ON tc.id = tcl.task_category_id
-                WHERE tc.name = 'Inspections';
+                WHERE tc.name = 'Inspections' AND tc.created_source = 'System';
             ");
 
-            // This matches on name alone, so Inspections categories that existed before Up ran are
-            // deleted as well.
+            // Inspections categories that users created before Up ran are kept.
             Delete.FromTable("task_categories")
-                .Row(new { name = "Inspections" });
+                .Row(new { name = "Inspections", created_source = "System" });
         }
     }
 }
