@@ -23,13 +23,14 @@ public class AddSafetyKaizenV2Module : Migration
             );
         ");
 
-        // This insert depends on the previous statement, since it copies the name from the active
-        // acm_modules row. It is skipped if any organisation_modules row with this name already
+        // This insert depends on the previous statement, since it copies the id and name from the
+        // active acm_modules row. It is skipped if any organisation_modules row with this name already
         // exists, whatever its flags. The module starts hidden and optional at position 0.
         Execute.Sql(@"
             INSERT INTO organisation_modules
-                (modules, is_mandatory, is_visible, position)
-            SELECT am.name,
+                (id, modules, is_mandatory, is_visible, position)
+            SELECT am.id,
+                   am.name,
                    0,
                    0,
                    0

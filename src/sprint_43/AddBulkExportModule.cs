@@ -3,8 +3,7 @@ using FluentMigrator;
 namespace IncidentReporter.Migrations.Migrations.sprint_43
 {
     /// <summary>
-    /// Unlike the other module migrations, the organisation_modules row leaves id unset, so it
-    /// takes the column's own default or auto value rather than the acm_modules id.
+    /// As in the other module migrations, the organisation_modules row takes the acm_modules id.
     /// </summary>
     [Migration(260514143313)]
     public class AddBulkExportModule : Migration
@@ -27,8 +26,9 @@ namespace IncidentReporter.Migrations.Migrations.sprint_43
 
             Execute.Sql(@"
             INSERT INTO organisation_modules
-                (modules, is_mandatory, is_visible, position)
-            SELECT am.name,
+                (id, modules, is_mandatory, is_visible, position)
+            SELECT am.id,
+                   am.name,
                    0,
                    1,
                    0

@@ -30,6 +30,13 @@ namespace IncidentReporter.Migrations.Tests
         }
 
         [Fact]
+        public void ModulesAddedToOrganisationModulesTakeTheIdOfTheirAcmModule()
+        {
+            Assert.Empty(Db.Rows("SELECT om.modules FROM organisation_modules om JOIN acm_modules am ON am.name = om.modules AND am.status = 1 " +
+                "WHERE om.modules IN ('Safety Kaizen V2', 'Bulk Export') AND om.id <> am.id"));
+        }
+
+        [Fact]
         public void SecondRunRecognisesEveryAppliedVersionAndAppliesNothing()
         {
             var second = MigrationProgram.Run();
