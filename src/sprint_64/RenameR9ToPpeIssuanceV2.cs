@@ -40,6 +40,11 @@ namespace IncidentReporter.Migrations.Migrations.sprint_64
                 checks_table = IF(checks_table IS NULL, NULL, 'ppe_issuance_v2_checks'),
                 checks_id_column = IF(checks_id_column IS NULL, NULL, 'ppe_issuance_v2_id')
             WHERE table_name = 'r9';
+
+            UPDATE module_id_table_mapping
+            SET table_name = 'ppe_issuance_v2_checks',
+                entity_id_column_name = 'ppe_issuance_v2_id'
+            WHERE table_name = 'r9_checks';
         ");
         }
 
@@ -51,6 +56,11 @@ namespace IncidentReporter.Migrations.Migrations.sprint_64
                 checks_table = IF(checks_table IS NULL, NULL, 'r9_checks'),
                 checks_id_column = IF(checks_id_column IS NULL, NULL, 'r9_id')
             WHERE table_name = 'ppe_issuance_v2';
+
+            UPDATE module_id_table_mapping
+            SET table_name = 'r9_checks',
+                entity_id_column_name = 'r9_id'
+            WHERE table_name = 'ppe_issuance_v2_checks';
         ");
         }
 

@@ -45,6 +45,7 @@ namespace IncidentReporter.Migrations.Tests
                 page_flags = "{\"R10UIDFormatOptions\":1,\"R10TypeShortCode\":\"A\",\"R10_SSC\":true,\"R100_SSC\":false}",
             });
             Db.Insert("module_id_table_mapping", new { module_id = ActiveR10, table_name = "r10_checks", entity_id_column_name = "r10_id", created_by = 1, modified_by = 1 });
+            Db.Insert("module_id_table_mapping", new { module_id = ModuleId("R9"), table_name = "r9_checks", entity_id_column_name = "r9_id", created_by = 1, modified_by = 1 });
             Db.Insert("module_table_configs", new { acm_module_id = 27, table_name = "r10", name_column = "uid", module_display_name = "R10", checks_table = "r10_checks", checks_id_column = "r10_id", created_by = 1, modified_by = 1 });
             Db.Insert("module_table_configs", new { acm_module_id = 50, table_name = "r11", name_column = "uid", module_display_name = "R11", created_by = 1, modified_by = 1 });
 
@@ -133,6 +134,7 @@ namespace IncidentReporter.Migrations.Tests
             Assert.Contains(new object[] { 27, "activities_v2", "activities_v2_checks", "activities_v2_id", "R10" }, run.Configs);
             Assert.Contains(new object[] { 50, "ppe_items", null, null, "R11" }, run.Configs);
             Assert.Equal(new object[] { (int)run.ActiveR10, "activities_v2_checks", "activities_v2_id" }, run.Mappings.First());
+            Assert.Equal(new object[] { "ppe_issuance_v2_checks", "ppe_issuance_v2_id" }, run.Mappings[1][1..]);
         }
 
         [Fact]
