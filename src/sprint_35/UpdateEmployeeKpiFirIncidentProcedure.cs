@@ -188,6 +188,8 @@ namespace IncidentReporter.Migrations.Migrations.sprint_35
                                   AND status = 1
                                 LIMIT 1;
 
+                                SET done = 0;
+
                                 OPEN cur;
 
                                 user_loop: LOOP

@@ -119,6 +119,26 @@ namespace IncidentReporter.Migrations.Tests
                 "SELECT rating FROM user_kpi_rating WHERE user_id = @user AND user_kpi_master_id = @master", ("@user", kpi.User), ("@master", kpi.Master))));
         }
 
+        [Fact]
+        public void HodDepartmentCountsATaskOnceHoweverManyOfTheDepartmentAreAssigned()
+        {
+            var kpi = NewEmployeeKpi("Number", expected: 4);
+            var hod = Db.Insert("acm_roles", new { name = "HOD" });
+            Db.Insert("user_acm_role", new { user_id = kpi.User, org_id = kpi.Organisation, acm_role_id = hod });
+            var department = Db.Insert("departments", new { organisation_id = kpi.Organisation, name = "Maintenance" });
+            var colleague = Db.Insert("users", new { first_name = "Ravi" });
+            var site = Db.Insert("incident_locations", new { name = "Plant", organisation_id = kpi.Organisation });
+            Db.Insert("incident_sites", new { user_id = kpi.User, incident_location_id = site });
+            var task = Db.Insert("tasks", new { organisation_id = kpi.Organisation, site_id = site, task_title = "Task", due_date = March, priority = 1, task_status = kpi.Closed, created_on = March });
+            foreach (var user in new[] { kpi.User, colleague })
+            {
+                Db.Insert("user_departments", new { user_id = user, department_id = department, organisation_id = kpi.Organisation });
+                Db.Insert("task_assignees", new { task_id = task, user_id = user });
+            }
+
+            Assert.Equal((1L, 1.25m), kpi.Call("sp_employeekpi_tasks_hod_department"));
+        }
+
         // The rules that the procedures share.
 
         [Fact]
