@@ -24,7 +24,12 @@ namespace IncidentReporter.Migrations.Migrations.sprint_39
 
         public override void Down()
         {
-            Delete.Column(AutoInspectionCreatedColumn).FromTable(InspectionsTable);
+            // AddAutoInspectionCreationForInspection (261004062600), whose Up skips the column this
+            // one added, drops it too and rolls back first, so it may already be gone.
+            if (Schema.Table(InspectionsTable).Column(AutoInspectionCreatedColumn).Exists())
+            {
+                Delete.Column(AutoInspectionCreatedColumn).FromTable(InspectionsTable);
+            }
         }
     }
 }

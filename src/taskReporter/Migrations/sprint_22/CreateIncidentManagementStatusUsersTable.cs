@@ -76,26 +76,24 @@ namespace taskReporter.Migrations.sprint_22
         }
 
         /// <summary>
-        /// Down undoes Up in reverse: indexes first, then keys, then the table, so each step only
-        /// removes things that still exist.
+        /// Down drops the keys first, then the indexes that backed them, then the table, as MySQL
+        /// refuses to drop an index that a foreign key still needs.
         /// </summary>
         public override void Down()
         {
+            // Remove foreign key constraints
+            Delete.ForeignKey("fk_incident_management_id").OnTable("incident_management_status_users");
+            Delete.ForeignKey("fk_incident_management_status_id").OnTable("incident_management_status_users");
+            Delete.ForeignKey("fk_incident_management_status_user_id").OnTable("incident_management_status_users");
+            
             // Remove indexes
             Delete.Index("idx_incident_management_status_users_org").OnTable("incident_management_status_users");
-            // MySQL may refuse to drop an index that a foreign key still relies on, so dropping
-            // these before the keys can fail; if it does, drop the keys first.
             Delete.Index("idx_incident_management_status_users_incident_management").OnTable("incident_management_status_users");
             Delete.Index("idx_incident_management_status_users_incident_management_status").OnTable("incident_management_status_users");
             Delete.Index("idx_incident_management_status_users_user").OnTable("incident_management_status_users");
             Delete.Index("idx_incident_management_status_users_created_on").OnTable("incident_management_status_users");
             Delete.Index("idx_incident_management_status_users_modified_on").OnTable("incident_management_status_users");
 
-            // Remove foreign key constraints
-            Delete.ForeignKey("fk_incident_management_id").OnTable("incident_management_status_users");
-            Delete.ForeignKey("fk_incident_management_status_id").OnTable("incident_management_status_users");
-            Delete.ForeignKey("fk_incident_management_status_user_id").OnTable("incident_management_status_users");
-            
             // Drop the table
             Delete.Table("incident_management_status_users");
         }
